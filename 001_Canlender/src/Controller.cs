@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Google.Apis.Auth.OAuth2;
-using Canlender.ControlRes;
 using Canlender.Calender;
-using BatteryCalender.CalenderJson;
 using System.Windows.Automation;
 using Google.Apis.Calendar.v3.Data;
 using BatteryCalender.Calender;
@@ -13,8 +11,8 @@ using Newtonsoft.Json;
 using Canlender.Helper;
 using System.Security.Policy;
 using System.Runtime;
-using Lenovo.VantageService.Utilities;
-using Lenovo.VantageService.Utilities.RegistryUtil;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities.RegistryUtil;
 
 namespace Canlender
 {

@@ -10,6 +10,11 @@ namespace Canlender
     /// </summary>
     public interface ICalendar
     {
+        /// <summary>
+        /// Shared contract for the calendar back ends. cTimer drives the periodic ScanMeetingInfo
+        /// calls.
+        /// </summary>
+        System.Timers.Timer cTimer { get; set; }
         Task<bool> Login();
         void Logout();
         bool isLogin();
@@ -18,8 +23,12 @@ namespace Canlender
         void DeserializeToken();
         void SerializeToken();
         void ScanMeetingInfo();
+        void ProcessMeetingEvents(Object obj);
         void StopMeetingScan();
         void StatMeetingScan();
+        /// <summary>
+        /// Normal meetings are all upcoming events, while Pro meetings are the merged long blocks.
+        /// </summary>
         bool IsInNormalMeeting();
         bool IsInProMeeting();
     }

@@ -1,7 +1,8 @@
 using BatteryCalender.Calender;
 using BatteryCalender.Helper;
+using Canlender.Helper;
 using Google.Apis.Auth.OAuth2;
-using Evritra.VantageService.Utilities;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.Graph;
 using Microsoft.Identity.Client;
 using Microsoft.Win32;

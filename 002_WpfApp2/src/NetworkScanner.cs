@@ -1,5 +1,5 @@
 using CalenderService;
-using Evritra.VantageService.Utilities;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using SimpleWifi;

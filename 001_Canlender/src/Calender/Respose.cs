@@ -13,6 +13,9 @@ namespace Canlender.Calender
     /// </summary>
     public sealed class CalenderInfoResponse
     {
+        public const int NO_INTERNET = 2;
+        public const int SCAN_FAILED = 3;
+        public const int SCAN_INTERRUPT = 4;
      
         public bool Login { get; set; }
         public string Type { get; set; }

@@ -22,7 +22,9 @@ using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Auth.OAuth2;
 using Microsoft.Identity.Client;
 using BatteryCalender.Helper;
-using Evritra.VantageService.Utilities;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
+using RegistryUtil = Evritra.VantageService.Utilities.RegistryUtil;
+using WpfApp2.Helper;
 using System.Security.Cryptography;
 
 namespace Canlender.Helper {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using SQLite;
-using Evritra.VantageService.Utilities;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.LogUtil;
 using Vanara.Extensions.Reflection;
 using CalenderService;
@@ -80,7 +80,7 @@ namespace WpfApp2.NetworkAnalyze
                 // ("sunday" to "saturday") match the column properties, so on a Monday it reads
                 // "sunday".
                 string wwww = oldT.DayOfWeek.ToString().ToLower();//设置字段前一天
-                string val = (string)Jsonlogic.ObjectExtensions.GetValueByName(this, wwww);
+                string val = this.GetPropertyValue<string>(wwww);
 
                 // A missing column value or JSON that deserializes to null both yield a default
                 // WeekType, so callers never receive null.

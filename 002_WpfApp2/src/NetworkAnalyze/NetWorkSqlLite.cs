@@ -7,11 +7,10 @@ using System.IO.Compression;
 using System.Linq.Expressions;
 using SQLite;
 using CalenderService;
-using Evritra.VantageService.Utilities.LogUtil;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using WpfApp2.Helper;
 using Vanara.PInvoke;
 using Microsoft.Win32;
-using WpfApp2.MomentCalc;
 
 namespace WpfApp2.NetworkAnalyze
 {
@@ -492,8 +491,8 @@ namespace WpfApp2.NetworkAnalyze
                         // A netId with no Network row gives null here. The exception that follows
                         // ends the whole loop, and the updates already made stay saved.
                         var record = conn.Table<Network>().Where(v => v.id == networkResult.netId).FirstOrDefault();
-                        record.idType = networkResult.baseType ? IdType.Base : IdType.OutDoor;
-                        record.dayType = networkResult.dayType ? DayType.Work : DayType.Home;
+                        record.idType = networkResult.baseType ? IdType.BaseId : IdType.OutId;
+                        record.dayType = networkResult.dayType ? DayType.dayId : DayType.nightId;
                         conn.Update(record);
                     }
                 }
@@ -513,8 +512,8 @@ namespace WpfApp2.NetworkAnalyze
                     var netWorkOfWeekTotal = conn.Table<NetworkOfWeek>().ToList();
                     foreach (var networkResult in networkResults)
                     {
-                        var idType = networkResult.baseType ? IdType.Base : IdType.OutDoor;
-                        var dayType = networkResult.dayType ? DayType.Work : DayType.Home;
+                        var idType = networkResult.baseType ? IdType.BaseId : IdType.OutId;
+                        var dayType = networkResult.dayType ? DayType.dayId : DayType.nightId;
 
                         var netWorkOfWeek = netWorkOfWeekTotal.Where(v => v.netId == networkResult.netId).FirstOrDefault();
                         if (netWorkOfWeek == null)
@@ -552,8 +551,8 @@ namespace WpfApp2.NetworkAnalyze
                         // A netId with no Network row gives null here. The exception that follows
                         // ends the whole loop, and the updates already made stay saved.
                         var record = conn.Table<Network>().Where(v => v.id == networkResult.netId).FirstOrDefault();
-                        record.idType = networkResult.baseType ? IdType.Base : IdType.OutDoor;
-                        record.dayType = networkResult.dayType ? DayType.Work : DayType.Home;
+                        record.idType = networkResult.baseType ? IdType.BaseId : IdType.OutId;
+                        record.dayType = networkResult.dayType ? DayType.dayId : DayType.nightId;
                         conn.Update(record);
                     }
                 }
