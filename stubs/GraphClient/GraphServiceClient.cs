@@ -174,8 +174,7 @@ namespace Microsoft.Graph
 
         public async Task<IUserCalendarViewCollectionPage> GetAsync()
         {
-            var page = await client.GetAsync<UserCalendarViewCollectionPage>(url, options);
-            return page;
+            return await client.GetAsync<UserCalendarViewCollectionPage>(url, options);
         }
     }
 
@@ -183,6 +182,7 @@ namespace Microsoft.Graph
     {
     }
 
+    [JsonObject]
     public class UserCalendarViewCollectionPage : IUserCalendarViewCollectionPage
     {
         [JsonProperty("value")]

@@ -24,10 +24,10 @@ namespace BatteryCalender.Helper
 
         /// <summary>
         /// Waits in the background, up to a minute, for the browser's main window, then calls back with whether it
-        /// covers its screen, its automation element and its handle. A failure is only logged, so the sign-in goes
+        /// covers its screen, its UI Automation element and its handle. A failure is only logged, so the sign-in goes
         /// on without it.
         /// </summary>
-        public static void Excute(Action<bool, AutomationElement, IntPtr> callback)
+        public static void Excute(Action<bool, object, IntPtr> callback)
         {
             Task.Run(() =>
             {
@@ -42,7 +42,7 @@ namespace BatteryCalender.Helper
                             GetWindowRect(hWnd, out RECT r);
                             var bounds = Screen.FromHandle(hWnd).Bounds;
                             bool isFullScreen = r.right - r.left >= bounds.Width && r.bottom - r.top >= bounds.Height;
-                            callback(isFullScreen, AutomationElement.FromHandle(hWnd), hWnd);
+                            callback(isFullScreen, ElementOf(hWnd), hWnd);
                             return;
                         }
                         Thread.Sleep(1000);
@@ -53,6 +53,14 @@ namespace BatteryCalender.Helper
                     Logger.Error("GoogleWindowFront.Excute Has An Exception: " + e.Message);
                 }
             });
+        }
+
+        /// <summary>
+        /// Kept apart so that Login still runs where UI Automation is absent: the element is typed object.
+        /// </summary>
+        private static object ElementOf(IntPtr hWnd)
+        {
+            return AutomationElement.FromHandle(hWnd);
         }
     }
 }
