@@ -17,6 +17,7 @@ namespace WpfApp2.Tests
 
         public CalendarControllerTests()
         {
+            SmartChargeTestBase.Prepare();
             Registry.LocalMachine.DeleteSubKeyTree(CalenderKey, false);
         }
 

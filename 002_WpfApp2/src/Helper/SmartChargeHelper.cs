@@ -40,9 +40,7 @@ namespace WpfApp2.Helper
 
         public static string GetActiveTime()
         {
-            // Reads from SmartChargeRegPath\activeTime, whereas SetActiveTime writes under
-            // SMARTCHARGE_PATH\activeTime; the two match only if the paths are equal.
-            string ActiveTime = RegistryHelperEx.GetMachineRegItemVal<string>(SmartChargeRegPath + @"\activeTime", "activeTime");
+            string ActiveTime = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\activeTime", "activeTime");
             return ActiveTime;
         }
 
@@ -102,7 +100,7 @@ namespace WpfApp2.Helper
                 int res = RegistryHelperEx.GetMachineRegItemVal<int>(SmartChargeRegPath, "AutoModeSmartCharge");
                 if (isSmartChargeOpen && res != 0)
                 {
-                    String settingJsonStr = RegistryHelperEx.GetMachineRegItemVal<String>(@"SOFTWARE\CALTETIX\NPSpeed\SmartCharge", "setting");
+                    String settingJsonStr = RegistryHelperEx.GetMachineRegItemVal<String>(Constant.SMARTCHARGE_PATH + @"\setting", "setting");
                     if (!string.IsNullOrEmpty(settingJsonStr))
                     {
                         JToken jToken = JsonConvert.DeserializeObject<JToken>(settingJsonStr);
