@@ -1,10 +1,152 @@
+using CalenderService;
+using SQLite;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using WpfApp2.Helper;
+using WpfApp2.NetworkAnalyze;
 using Xunit;
 
 namespace WpfApp2.Tests
 {
     public class SmartChargeTests : SmartChargeTestBase
     {
+        public override void Dispose()
+        {
+            if (File.Exists(AccessPoints))
+            {
+                // Lets a detection that read the file end before the keys are removed.
+                File.Delete(AccessPoints);
+                Thread.Sleep(1000);
+            }
+            ObjectManager.GeSmartchargeConfigInstance().meeting_limit = 10;
+            base.Dispose();
+        }
+
+        private static NetWorkSqlLite Store => ObjectManager.GetNetWorkSqlLiteInstance();
+
+        private static string Published()
+        {
+            return (string)Value(Constant.SMARTCHARGE_PATH + @"\network", "network");
+        }
+
+        private static void WaitForPublished(string expected)
+        {
+            for (int i = 0; i < 100 && Published() != expected; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal(expected, Published());
+        }
+
+        [Fact]
+        public void LanDetectPublishesTheConnectedNetworkAsStepTypeSays()
+        {
+            File.WriteAllText(AccessPoints, "[{\"Name\":\"cafe\",\"SignalStrength\":90,\"IsConnected\":false},"
+                + "{\"Name\":\"lan-home\",\"SignalStrength\":60,\"IsConnected\":true}]");
+
+            Set(UserModeKey, "stepType", 1);
+            WaitForPublished("{\"ssid\":\"lan-home\",\"idType\":0,\"dayType\":0}");
+
+            // Yesterday's weekly classification, as the weekly analysis saves it.
+            NetWorkSqlLite.currentWeek = (int)DateTime.Now.AddDays(-1).DayOfWeek;
+            Store.SaveNetworkWeekMax(new List<NetworkResultMax> { new NetworkResultMax { netId = Store.RetriveFromNetWork("lan-home").id, baseType = true } });
+            Set(UserModeKey, "stepType", 2);
+            WaitForPublished("{\"ssid\":\"lan-home\",\"idType\":1,\"dayType\":2}");
+
+            Set(UserModeKey, "stepType", 0);
+            WaitForPublished("{}");
+        }
+
+        [Fact]
+        public void DailyAnalysisOfHomeNightsAndOfficeDaysOnAcInfersLessFullChargeByWeek()
+        {
+            SetCapable();
+            int home = Store.RetriveFromNetWork("home").id;
+            int office = Store.RetriveFromNetWork("office").id;
+            for (var day = DateTime.Today.AddDays(-21); day < DateTime.Today; day = day.AddDays(1))
+            {
+                for (int slot = 0; slot < 48; slot++)
+                {
+                    int hour = slot / 2;
+                    int netId = hour < 6 || hour >= 22 ? home : hour >= 9 && hour < 17 ? office : 0;
+                    if (netId != 0)
+                    {
+                        Store.InsertNetworkData(new NetworkData { netId = netId, recordDate = day.AddMinutes(30 * slot), ac = 1,
+                            week = (int)day.DayOfWeek, hour = hour, half = slot % 2, originalCount = 1 });
+                    }
+                }
+            }
+
+            Store.Init();
+
+            Assert.Equal((int)StepType.Week, Value(UserModeKey, "stepType"));
+            var homeNet = Store.RetriveFromNetWork("home");
+            var officeNet = Store.RetriveFromNetWork("office");
+            var homeWeek = Store.RetriveFromNetWorkOfWeekByNetid(home)._weekTypes;
+            Assert.Equal((IdType.BaseId, DayType.nightId), (homeNet.idType, homeNet.dayType));
+            Assert.Equal((IdType.BaseId, DayType.dayId), (officeNet.idType, officeNet.dayType));
+            Assert.Equal((IdType.BaseId, DayType.nightId), (homeWeek.idType, homeWeek.dayType));
+            var yesterday = (DateTime.Today.AddDays(-1), UserMode.LessFullCharge);
+            Assert.Equal(yesterday, Store.RetriveTemporaryMode().Select(m => (m.inferDate, m.userMode)).Single());
+            Assert.Equal(yesterday, Store.RetriveTemporaryModeWeek().Select(m => (m.inferDate, m.userMode)).Single());
+        }
+
+        [Fact]
+        public void AlsSwitchSavesTheSensorStateOnEntryAndRecordsTheCheckValue()
+        {
+            Set(Constant.ALS_REG_PATH, Constant.Ori_VAL_NAME, 7);
+
+            AlsHelper.PreSwitchSysAlsState("on");
+            Assert.Equal(7, Value(Constant.ALS_REG_PATH, Constant.Ori_VAL_NAME));
+            Assert.Null(Value(Constant.ALS_REG_PATH, Constant.CHECK_VAL_NAME));
+
+            // The sensor state read here is 0: powrprof.dll is not there.
+            AlsHelper.PreSwitchSysAlsState("1");
+            Assert.Equal(0, Value(Constant.ALS_REG_PATH, Constant.Ori_VAL_NAME));
+            Assert.Equal(1, Value(Constant.ALS_REG_PATH, Constant.CHECK_VAL_NAME));
+
+            Set(Constant.ALS_REG_PATH, Constant.Ori_VAL_NAME, 5);
+            AlsHelper.PreSwitchSysAlsState("0");
+            Assert.Equal(5, Value(Constant.ALS_REG_PATH, Constant.Ori_VAL_NAME));
+            Assert.Equal(0, Value(Constant.ALS_REG_PATH, Constant.CHECK_VAL_NAME));
+        }
+
+        [Fact]
+        public void InsertNetworkDataSkipsOnlyARepeatOfTheLastRowsSlot()
+        {
+            // Beyond the 90 days the analyses read, within the 100 days that are kept.
+            var day = DateTime.Today.AddDays(-95);
+            foreach (var half in new[] { 0, 0, 1, 0 })
+            {
+                Store.InsertNetworkData(new NetworkData { recordDate = day.AddHours(8), hour = 8, half = half });
+            }
+
+            using (var conn = new SQLiteConnection(Path.Combine(Constant.DATABASE_PATH, Constant.DATABASE_NAME), false))
+            {
+                Assert.Equal(3, conn.Table<NetworkData>().ToList().Count(v => v.recordDate.Date == day));
+            }
+        }
+
+        [Fact]
+        public void MeetingRateIsTheShareOfMeetingSlotsOnBatteryOnceAboveTheLimit()
+        {
+            for (int hour = 0; hour < 4; hour++)
+            {
+                Store.InsertNetworkData(new NetworkData { recordDate = DateTime.Today.AddHours(hour), hour = hour, meeting = 1, ac = hour == 0 ? 0 : 1 });
+            }
+
+            ObjectManager.GeSmartchargeConfigInstance().meeting_limit = 3;
+            Store.UpdateMeetingRate();
+            Assert.Equal(0.25.ToString(), Value(Constant.CALENDER_REG_PATH, "dcRate"));
+
+            ObjectManager.GeSmartchargeConfigInstance().meeting_limit = 4;
+            Store.UpdateMeetingRate();
+            Assert.Equal("1", Value(Constant.CALENDER_REG_PATH, "dcRate"));
+        }
+
         [Theory]
         [InlineData(1, "day")]
         [InlineData(2, "week")]
