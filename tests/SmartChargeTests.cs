@@ -1,4 +1,6 @@
 using CalenderService;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -39,6 +41,16 @@ namespace WpfApp2.Tests
                 Thread.Sleep(100);
             }
             Assert.Equal(expected, Published());
+        }
+
+        private static JObject Setting()
+        {
+            return JObject.Parse((string)Value(SettingKey, "setting"));
+        }
+
+        private static bool[] CheckedDays(JObject setting)
+        {
+            return setting["days"].Select(d => (bool)d["checked"]).ToArray();
         }
 
         [Fact]
@@ -178,6 +190,107 @@ namespace WpfApp2.Tests
             Set(SettingKey, "setting", "{\"type\":2,\"manual\":true}");
             SetCapable(auto: 0);
             Assert.False(SmartChargeHelper.IsSmartChargeManualSelect());
+        }
+
+        [Theory]
+        [InlineData(UserMode.AllFullCharge, 1, false)]
+        [InlineData(UserMode.MoreFullCharge, 2, true)]
+        [InlineData(UserMode.LessFullCharge, 2, false)]
+        [InlineData(UserMode.AllClimping, 0, false)]
+        public void NewSettingTakesItsTypeFromTheModeAndChecksDaysNotClimping(UserMode mode, int type, bool fullChargeBeforeHome)
+        {
+            SetCapable();
+            Set(UserModeKey, "userMode", (int)mode);
+            Set(UserModeKey, "weeks", "[4,1,1,1,1,1,0]");
+
+            SmartChargeHelper.TramsformUserModeToSetting();
+
+            var setting = Setting();
+            Assert.Equal(type, (int)setting["type"]);
+            Assert.Equal(fullChargeBeforeHome, (bool)setting["fullChargeBeforeHome"]);
+            Assert.Equal(new[] { false, true, true, true, true, true, false }, CheckedDays(setting));
+        }
+
+        [Fact]
+        public void StoredSettingIsRewrittenOnlyWhenInferredAndInAutoMode()
+        {
+            const string manual = "{\"type\":1,\"fullChargeBeforeHome\":false,\"manual\":true,\"days\":[{\"id\":0,\"name\":\"sun\",\"checked\":false}]}";
+            SetCapable();
+            Set(UserModeKey, "userMode", (int)UserMode.MoreFullCharge);
+            Set(UserModeKey, "weeks", "[2,2,2,2,2,2,4]");
+            Set(SettingKey, "setting", manual);
+
+            SmartChargeHelper.TramsformUserModeToSetting();
+            Assert.True(JToken.DeepEquals(JObject.Parse(manual), Setting()));
+
+            Set(SettingKey, "setting", manual.Replace("\"manual\":true", "\"manual\":false"));
+            SetCapable(auto: 2);
+            SmartChargeHelper.TramsformUserModeToSetting();
+            Assert.Equal(1, (int)Setting()["type"]);
+
+            SetCapable();
+            SmartChargeHelper.TramsformUserModeToSetting();
+            var setting = Setting();
+            Assert.Equal(2, (int)setting["type"]);
+            Assert.True((bool)setting["fullChargeBeforeHome"]);
+            Assert.Equal(new[] { true }, CheckedDays(setting));
+        }
+
+        [Fact]
+        public void UserModeDataAnalyzeSpreadsAllFullThenMoreFullOverTheDaysNotClimping()
+        {
+            var sunday = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
+            Func<UserMode[], int[]> analyze = modes => UserModeHelper.UserModeDataAnalyze(
+                modes.Select((m, i) => new TemporaryUserMode { inferDate = sunday.AddDays(i), userMode = m }).ToList());
+
+            Assert.Equal(new[] { 1, 1, 4, 1, 1, 1, 1 }, analyze(new[] { UserMode.LessFullCharge, UserMode.AllFullCharge, UserMode.AllClimping }));
+            Assert.Equal(new[] { 2, 2, 4, 2, 2, 2, 2 }, analyze(new[] { UserMode.LessFullCharge, UserMode.MoreFullCharge, UserMode.AllClimping }));
+            Assert.Equal(new[] { 3, 0, 4, 0, 0, 0, 0 }, analyze(new[] { UserMode.LessFullCharge, UserMode.Unkown, UserMode.AllClimping }));
+        }
+
+        [Fact]
+        public void UserModeTimerIsNotRestartedForTheModeAlreadyRecommended()
+        {
+            UserModeHelper.SetUserModeTimer(UserMode.LessFullCharge, 2);
+            Assert.Equal(2, (int)JObject.Parse((string)Value(UserModeKey, Constant.USER_MODE_TIMER))["dialogType"]);
+            Assert.Equal((int)UserMode.LessFullCharge, Value(UserModeKey, "recommend"));
+
+            Set(UserModeKey, Constant.USER_MODE_TIMER, string.Empty);
+            UserModeHelper.SetUserModeTimer(UserMode.LessFullCharge, 1);
+            Assert.Equal(string.Empty, Value(UserModeKey, Constant.USER_MODE_TIMER));
+
+            UserModeHelper.SetUserModeTimer(UserMode.AllClimping, 3);
+            Assert.Equal((int)UserMode.AllClimping, Value(UserModeKey, "userMode"));
+
+            UserModeHelper.SetUserModeTimer(UserMode.AllFullCharge, 1);
+            Assert.Equal((int)UserMode.AllClimping, Value(UserModeKey, "userMode"));
+        }
+
+        [Fact]
+        public void ChoiceUserModeSetsTheDaysNotClimpingClearsTheTimerAndRewritesTheSetting()
+        {
+            SetCapable();
+            Set(UserModeKey, "weeks", "[4,3,3,3,3,3,0]");
+            Set(UserModeKey, Constant.USER_MODE_TIMER, "{\"timer\":\"2024-01-01T00:00:00\",\"dialogType\":2}");
+
+            UserModeHelper.ChoiceUserMode(UserMode.MoreFullCharge);
+
+            Assert.Equal((int)UserMode.MoreFullCharge, Value(UserModeKey, "userMode"));
+            Assert.Equal((int)UserMode.MoreFullCharge, Value(UserModeKey, "choice"));
+            Assert.Equal(string.Empty, Value(UserModeKey, Constant.USER_MODE_TIMER));
+            Assert.Equal(new[] { 4, 2, 2, 2, 2, 2, 2 }, JsonConvert.DeserializeObject<int[]>((string)Value(UserModeKey, "weeks")));
+            var setting = Setting();
+            Assert.True((bool)setting["fullChargeBeforeHome"]);
+            Assert.Equal(new[] { false, true, true, true, true, true, true }, CheckedDays(setting));
+        }
+
+        [Fact]
+        public void EcoWorkTypeIsMinusOneWhenAbsentAndZeroWhenNotADword()
+        {
+            Assert.Equal(-1, RegistryHelperEx.GetEcoWorkType());
+
+            Set(Constant.WORKTYPE_REG_PATH, Constant.WORKTYPE_VAL_NAME, "2");
+            Assert.Equal(0, RegistryHelperEx.GetEcoWorkType());
         }
     }
 }
