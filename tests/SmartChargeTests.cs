@@ -94,6 +94,8 @@ namespace WpfApp2.Tests
 
             Store.Init();
 
+            // The inference from these modes (userMode, weeks, then the setting) is not reached under Mono:
+            // GetSmartStandbyModsRate names EventLogQuery, which Mono's System.Core lacks.
             Assert.Equal((int)StepType.Week, Value(UserModeKey, "stepType"));
             var homeNet = Store.RetriveFromNetWork("home");
             var officeNet = Store.RetriveFromNetWork("office");
