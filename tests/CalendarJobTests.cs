@@ -82,10 +82,12 @@ namespace WpfApp2.Tests
         private const string Google = "Googleカレンダー";
         private const string Outlook = "Outlookの予定表";
         private readonly CalendarServerFixture server;
-        private readonly Controller controller = ObjectManager.GetControllerInstance();
+        private readonly Controller controller;
 
         public CalendarJobTests(CalendarServerFixture server)
         {
+            SmartChargeTestBase.Prepare();
+            controller = ObjectManager.GetControllerInstance();
             this.server = server;
             Registry.LocalMachine.DeleteSubKeyTree(CalenderKey, false);
             var key = Registry.LocalMachine.CreateSubKey(CalenderKey);
