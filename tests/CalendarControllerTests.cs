@@ -13,7 +13,7 @@ namespace WpfApp2.Tests
 {
     public class CalendarControllerTests : IDisposable
     {
-        private const string CalenderKey = @"SOFTWARE\NEC\NPSpeed\Calender";
+        internal const string CalenderKey = @"SOFTWARE\NEC\NPSpeed\Calender";
 
         public CalendarControllerTests()
         {
@@ -28,7 +28,7 @@ namespace WpfApp2.Tests
             Canlender.Constant.FILL_METTING_INTERVAL = 7200;
         }
 
-        private static object Value(string name, string key = CalenderKey)
+        internal static object Value(string name, string key = CalenderKey)
         {
             using (var k = Registry.LocalMachine.OpenSubKey(key))
             {

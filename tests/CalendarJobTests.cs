@@ -15,6 +15,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
+using static WpfApp2.Tests.CalendarControllerTests;
 
 namespace WpfApp2.Tests
 {
@@ -78,7 +79,6 @@ namespace WpfApp2.Tests
 
     public class CalendarJobTests : IClassFixture<CalendarServerFixture>, IDisposable
     {
-        private const string CalenderKey = @"SOFTWARE\NEC\NPSpeed\Calender";
         private const string Google = "Googleカレンダー";
         private const string Outlook = "Outlookの予定表";
         private readonly CalendarServerFixture server;
@@ -104,14 +104,6 @@ namespace WpfApp2.Tests
             controller.DeleteAllToken();
             Registry.LocalMachine.DeleteSubKeyTree(CalenderKey, false);
             Canlender.Constant.SCAN_INTERVAL = 900;
-        }
-
-        private static object Value(string name, string key = CalenderKey)
-        {
-            using (var k = Registry.LocalMachine.OpenSubKey(key))
-            {
-                return k?.GetValue(name);
-            }
         }
 
         private async Task LoginFromStoredSignIn(string type)
