@@ -366,6 +366,11 @@ namespace WpfApp2.Helper
 
             try
             {
+                IntPtr pActiveSchemeGuid = IntPtr.Zero;
+                uint rs = Constant.PowerGetActiveScheme(IntPtr.Zero, ref pActiveSchemeGuid);
+                Guid activeSchemeGuid = (Guid)System.Runtime.InteropServices.Marshal.PtrToStructure(pActiveSchemeGuid, typeof(Guid));
+                Constant.PowerWriteDCValueIndex(IntPtr.Zero, activeSchemeGuid, Constant.GUID_VIDEO_SUBGROUP, Constant.GUID_VIDEO_ADAPTIVE_DISPLAY_BRIGHTNESS, val);
+                Constant.PowerSetActiveScheme(IntPtr.Zero, activeSchemeGuid);
             }
             catch (Exception e)
             {
