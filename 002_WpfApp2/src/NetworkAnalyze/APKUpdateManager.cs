@@ -367,7 +367,7 @@ namespace WpfApp2.Helper
             try
             {
                 IntPtr pActiveSchemeGuid = IntPtr.Zero;
-                uint rs = Constant.PowerGetActiveScheme(IntPtr.Zero, ref pActiveSchemeGuid);
+                Constant.PowerGetActiveScheme(IntPtr.Zero, ref pActiveSchemeGuid);
                 Guid activeSchemeGuid = (Guid)System.Runtime.InteropServices.Marshal.PtrToStructure(pActiveSchemeGuid, typeof(Guid));
                 Constant.PowerWriteDCValueIndex(IntPtr.Zero, activeSchemeGuid, Constant.GUID_VIDEO_SUBGROUP, Constant.GUID_VIDEO_ADAPTIVE_DISPLAY_BRIGHTNESS, val);
                 Constant.PowerSetActiveScheme(IntPtr.Zero, activeSchemeGuid);
