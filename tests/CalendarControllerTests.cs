@@ -13,7 +13,7 @@ namespace WpfApp2.Tests
 {
     public class CalendarControllerTests : IDisposable
     {
-        internal const string CalenderKey = @"SOFTWARE\NEC\NPSpeed\Calender";
+        internal const string CalenderKey = CalenderService.Constant.CALENDER_REG_PATH;
 
         public CalendarControllerTests()
         {
