@@ -173,10 +173,13 @@ namespace WpfApp2.Tests
         public async Task LogoutLeavesNoLogin(string type)
         {
             await LoginFromStoredSignIn(type);
+            var calendar = ActiveCalendar();
 
             controller.Logout();
 
             Assert.False(controller.IsLogin());
+            Assert.False(calendar.isLogin());
+            Assert.False(calendar.cTimer.Enabled);
             Assert.Equal("連携しない", (string)JObject.Parse(controller.GetCalenderLoinInfo())["Type"]);
             Assert.Equal(string.Empty, Value("type"));
             Assert.True(controller.ShowGoogleMsgBox());
@@ -209,7 +212,19 @@ namespace WpfApp2.Tests
             controller.CancleGoogleLogin();
             Assert.Equal(CalenderInfoResponse.SCAN_INTERRUPT, (await relogin).State);
             Assert.True(controller.IsLogin());
+            Assert.True(ActiveCalendar().cTimer.Enabled);
             Assert.Equal(Google, Value("type"));
+        }
+
+        [Fact]
+        public async Task DeleteAllTokenRemovesOutlooksCacheWhenGoogleHasNoFolder()
+        {
+            await LoginFromStoredSignIn(Outlook);
+            ActiveCalendar().StopMeetingScan();
+
+            controller.DeleteAllToken();
+
+            Assert.False(File.Exists(Canlender.Constant.MEETING_TOKEN_FILE));
         }
 
         [Fact]
@@ -236,6 +251,24 @@ namespace WpfApp2.Tests
                 Start = new Microsoft.Graph.DateTimeTimeZone { DateTime = start.ToString("o") },
                 End = new Microsoft.Graph.DateTimeTimeZone { DateTime = start.AddHours(hours).ToString("o") },
             };
+        }
+
+        [Fact]
+        public void GoogleAllDayEventRunsFromMidnightOfItsDate()
+        {
+            var calendar = new GCalender();
+            var day = new Google.Apis.Calendar.v3.Data.Event
+            {
+                Status = "confirmed", ICalUID = "all-day",
+                Start = new Google.Apis.Calendar.v3.Data.EventDateTime { Date = DateTime.Today.ToString("yyyy-MM-dd") },
+                End = new Google.Apis.Calendar.v3.Data.EventDateTime { Date = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd") },
+            };
+
+            calendar.ProcessMeetingEvents(new Google.Apis.Calendar.v3.Data.Events { Items = new[] { day } });
+
+            var meeting = NormalMeetings(calendar).Single();
+            Assert.Equal((DateTime.Today, DateTime.Today.AddDays(1)), (meeting.meetingStart, meeting.meetingEnd));
+            calendar.StopMeetingScan();
         }
 
         [Theory]

@@ -118,8 +118,8 @@ namespace Canlender
 
                 if (!string.IsNullOrEmpty(type))
                 {
-                    // Not awaited; init is reset in finally before the login finishes, so
-                    // DeleteToken may still run.
+                    // Not awaited; StartCalenderScan reads init before its login starts, so the
+                    // reset in finally does not reach its DeleteToken.
                     StartCalenderScan(type);
                 }
                
@@ -189,6 +189,7 @@ namespace Canlender
         public async Task<Canlender.Calender.CalenderResponse> StartCalenderScan(string type)
         {
             CalenderResponse res = new CalenderResponse();
+            bool isInit = init;
 
             try
             {
@@ -234,7 +235,7 @@ namespace Canlender
                     StopCalender();
 
                     // Removes the token folder of the provider that was not chosen.
-                    if (!init) DeleteToken(newCalender.GetLable());
+                    if (!isInit) DeleteToken(newCalender.GetLable());
 
                     activeCalendar = newCalender;
 
@@ -265,7 +266,7 @@ namespace Canlender
             }
             finally
             {
-                res.Ui = showUI;
+                res.Ui |= showUI;
                 isLogining = false;
             }
             return res;
@@ -340,18 +341,19 @@ namespace Canlender
             }
             catch (InterruptException e)
             {
+                activeCalendar?.StatMeetingScan();
                 res.State = CalenderInfoResponse.SCAN_INTERRUPT;
                 LogUtil.Logger.Info("Login Has An InterruptException:"  +  e.Message + ".");
             }
             catch (Exception e)
             {
-
+                activeCalendar?.StatMeetingScan();
                 res.State = CalenderInfoResponse.SCAN_FAILED;
                 LogUtil.Logger.Error(e.Message);
             }
             finally
             {
-                res.Ui = showUI;
+                res.Ui |= showUI;
                 // Reset in finally so a failed re-login does not force new keys on the next plain
                 // login.
                 reLogin = false;
@@ -419,8 +421,10 @@ namespace Canlender
 
                 string currentPath = Environment.CurrentDirectory;
 
-                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\google", true);
-                Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\outlook", true);
+                if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\google"))
+                    Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\google", true);
+                if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\outlook"))
+                    Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\outlook", true);
 
             }
             catch (Exception e)

@@ -142,7 +142,8 @@ namespace Canlender
 
         /// <summary>
         /// A non-empty new name means a re-login: the old user's token is dropped before the new
-        /// name is written, so only one stored login stays live.
+        /// name is written, and the new name becomes the key Logout deletes, so only one stored
+        /// login stays live.
         /// </summary>
         public void SaveLoginName(string lastLoginName, string newLoginName)
         {
@@ -153,6 +154,7 @@ namespace Canlender
 
                     // Not awaited; the file write below can run before the delete finishes.
                     fileDataStore.DeleteAsync<Google.Apis.Auth.OAuth2.Responses.TokenResponse>(lastLoginName);
+                    loginName = newLoginName;
                     System.IO.File.WriteAllText(loginPath, newLoginName);
 
                 }
@@ -378,9 +380,7 @@ namespace Canlender
                     return;
                 }
 
-                // A null credential throws here, before the null check below, and is only logged
-                // by the catch.
-                if (credential.Token.IsStale)
+                if (credential != null && credential.Token.IsStale)
                 {
                     // Blocks the timer thread until the refresh completes.
                     bool success = Task.Run(async () => await credential.RefreshTokenAsync(CancellationToken.None)).Result;
@@ -409,6 +409,7 @@ namespace Canlender
                     var events = request.Execute();
 
                     ProcessMeetingEvents(events);
+                    service.Dispose();
 
                 }
 
@@ -451,6 +452,7 @@ namespace Canlender
                 fileDataStore.DeleteAsync<Google.Apis.Auth.OAuth2.Responses.TokenResponse>(loginName);
 
                 StopMeetingScan();
+                credential = null;
 
             }
             catch (Exception e)

@@ -296,6 +296,8 @@ namespace Canlender
         {
             try
             {
+                StopMeetingScan();
+                user = null;
                 IEnumerable<IAccount> accounts = await otApp.GetAccountsAsync().ConfigureAwait(false);
                 IAccount firstAccount = accounts.FirstOrDefault();
                 await otApp.RemoveAsync(firstAccount).ConfigureAwait(false);

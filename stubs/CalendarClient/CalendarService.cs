@@ -136,5 +136,8 @@ namespace Google.Apis.Calendar.v3.Data
     {
         [Newtonsoft.Json.JsonProperty("dateTime")]
         public DateTimeOffset? DateTimeDateTimeOffset { get; set; }
+
+        [Newtonsoft.Json.JsonProperty("date")]
+        public string Date { get; set; }
     }
 }

@@ -88,8 +88,9 @@ namespace Canlender.Helper {
 
         public static MeetingData GMeetingConvert(Google.Apis.Calendar.v3.Data.Event meetingEvent)
         {
-            DateTime startTime = DateTime.Parse(meetingEvent.Start.DateTimeDateTimeOffset.ToString());
-            DateTime endTime = DateTime.Parse(meetingEvent.End.DateTimeDateTimeOffset.ToString());
+            // An all-day event has only a date, which is taken as midnight, as Outlook gives it.
+            DateTime startTime = DateTime.Parse(meetingEvent.Start.DateTimeDateTimeOffset?.ToString() ?? meetingEvent.Start.Date);
+            DateTime endTime = DateTime.Parse(meetingEvent.End.DateTimeDateTimeOffset?.ToString() ?? meetingEvent.End.Date);
 
             MeetingData meetingData = new MeetingData
             {
