@@ -16,6 +16,7 @@ namespace WpfApp2.Tests
         public override void Dispose()
         {
             ObjectManager.GeSmartchargeConfigInstance().c_week_profile_minimum = 3;
+            ObjectManager.GeSmartchargeConfigInstance().c_evening_activities_decision_count = 1;
             base.Dispose();
         }
 
@@ -116,6 +117,11 @@ namespace WpfApp2.Tests
 
             Assert.Equal((9.0, 17.5, true), NetworkHelper.FindWorkAndMoveDataMax(new List<NetworkResultMax> { office, Net(false, false, 0.6, 38, 40, 2) }));
             Assert.Equal((-1.0, -1.0, false), NetworkHelper.FindWorkAndMoveDataMax(new List<NetworkResultMax> { office, Net(false, true, 0.6, 38, 40, 2) }));
+            // A work start at slot 48 is midnight.
+            Assert.Equal((0.0, 3.5, true), NetworkHelper.FindWorkAndMoveDataMax(new List<NetworkResultMax> { Net(true, true, 0.6, 48, 55, 2), Net(false, false, 0.6, 57, 59, 2) }));
+            // Moving, but no slot reaches the evening count: no home time, the work time still comes.
+            ObjectManager.GeSmartchargeConfigInstance().c_evening_activities_decision_count = 2;
+            Assert.Equal((9.0, -1.0, true), NetworkHelper.FindWorkAndMoveDataMax(new List<NetworkResultMax> { office, Net(false, false, 0.6, 38, 40, 2) }));
         }
 
         [Theory]
@@ -131,14 +137,13 @@ namespace WpfApp2.Tests
         }
 
         [Fact]
-        public void EnoughWeeksCountsTwoForEachWeekWithModesAndOneForTheFirstWithoutAndEnoughDaysCountsDates()
+        public void EnoughWeeksCountsTheWeeksWithModesUpToTheFirstWithoutAndEnoughDaysCountsDates()
         {
             Func<int[], List<TemporaryUserMode>> modes = daysAgo => daysAgo.Select(d => new TemporaryUserMode
                 { inferDate = DateTime.Today.AddDays(-d), recodeDate = DateTime.Today.AddDays(-d) }).ToList();
 
             Assert.False(NetworkHelper.IsTemporaryModeEnoughWeeks(modes(new int[0])));
-            Assert.True(NetworkHelper.IsTemporaryModeEnoughWeeks(modes(new[] { 1 })));
-            ObjectManager.GeSmartchargeConfigInstance().c_week_profile_minimum = 5;
+            Assert.False(NetworkHelper.IsTemporaryModeEnoughWeeks(modes(new[] { 1 })));
             Assert.False(NetworkHelper.IsTemporaryModeEnoughWeeks(modes(new[] { 15, 1 })));
             Assert.True(NetworkHelper.IsTemporaryModeEnoughWeeks(modes(new[] { 15, 8, 1 })));
 

@@ -4,6 +4,7 @@ using Newtonsoft.Json.Linq;
 using SQLite;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -94,9 +95,10 @@ namespace WpfApp2.Tests
 
             Store.Init();
 
-            // The inference from these modes (userMode, weeks, then the setting) is not reached under Mono:
-            // GetSmartStandbyModsRate names EventLogQuery, which Mono's System.Core lacks.
-            Assert.Equal((int)StepType.Week, Value(UserModeKey, "stepType"));
+            // One day of inferred modes is too little history for the week or the day pass. The inference
+            // (userMode, weeks, then the setting) is not reached under Mono either: GetSmartStandbyModsRate
+            // names EventLogQuery, which Mono's System.Core lacks.
+            Assert.Equal((int)StepType.Unkown, Value(UserModeKey, "stepType"));
             var homeNet = Store.RetriveFromNetWork("home");
             var officeNet = Store.RetriveFromNetWork("office");
             var homeWeek = Store.RetriveFromNetWorkOfWeekByNetid(home)._weekTypes;
@@ -126,6 +128,24 @@ namespace WpfApp2.Tests
             AlsHelper.PreSwitchSysAlsState("0");
             Assert.Equal(5, Value(Constant.ALS_REG_PATH, Constant.Ori_VAL_NAME));
             Assert.Equal(0, Value(Constant.ALS_REG_PATH, Constant.CHECK_VAL_NAME));
+        }
+
+        [Fact]
+        public void ScanRewritesAFirstLaunchWrittenInAnotherCulture()
+        {
+            Set(Constant.SMARTCHARGE_PATH, Constant.FIRST_LAUNCH_NAME, DateTime.Now.AddDays(-30).ToString("F", new CultureInfo("de-DE")));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Store.Init();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            DateTime.Parse((string)Value(Constant.SMARTCHARGE_PATH, Constant.FIRST_LAUNCH_NAME), CultureInfo.InvariantCulture);
         }
 
         [Fact]

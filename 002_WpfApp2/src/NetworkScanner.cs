@@ -4,6 +4,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using SimpleWifi;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
@@ -39,7 +40,7 @@ namespace WpfApp2
                 var launchdate = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH, Constant.FIRST_LAUNCH_NAME);
                 if (launchdate == null)
                 {
-                    RegistryHelperEx.SetMachineSmartChargeItemVal(Constant.FIRST_LAUNCH_NAME, DateTime.Now.ToString("F"), RegistryValueKind.String);
+                    RegistryHelperEx.SetMachineSmartChargeItemVal(Constant.FIRST_LAUNCH_NAME, DateTime.Now.ToString("F", CultureInfo.InvariantCulture), RegistryValueKind.String);
                 }
 
                 var weektype = RegistryHelperEx.GetMachineRegItemVal<int>(Constant.SMARTCHARGE_PATH, Constant.DAY_WEEK_NAME);
@@ -266,6 +267,8 @@ namespace WpfApp2
                             name = nProfile["Name"].ToString();
                             break;
                         }
+                        nProfiles.Dispose();
+                        searcher.Dispose();
                     }
 
                 }
@@ -277,10 +280,16 @@ namespace WpfApp2
                 var launchdate = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH, Constant.FIRST_LAUNCH_NAME);
                 if (launchdate != null)
                 {
-                    // Whole days elapsed since the first launch. This relies on the stored string
-                    // parsing back from the "F" format under the current culture; if parsing
-                    // fails, the exception ends this scan before any record is written.
-                    _launchDay = DateTime.Now.Subtract(DateTime.Parse(launchdate)).Days;
+                    // Whole days elapsed since the first launch. The "F" string is written in the
+                    // invariant culture; an older one in the current culture still parses, and one
+                    // that parses in neither is written anew from now.
+                    DateTime firstLaunch;
+                    if (!DateTime.TryParse(launchdate, CultureInfo.InvariantCulture, DateTimeStyles.None, out firstLaunch) && !DateTime.TryParse(launchdate, out firstLaunch))
+                    {
+                        firstLaunch = DateTime.Now;
+                        RegistryHelperEx.SetMachineSmartChargeItemVal(Constant.FIRST_LAUNCH_NAME, firstLaunch.ToString("F", CultureInfo.InvariantCulture), RegistryValueKind.String);
+                    }
+                    _launchDay = DateTime.Now.Subtract(firstLaunch).Days;
                     if (SmartChargeHelper.IsSmartChargeCapable()) DetectSmartChargeSwitchState(_launchDay);
                 }
             }

@@ -12,7 +12,7 @@ namespace WpfApp2.ALSViewer {
         public string productName {
             get { return _productName; }
             set { _productName = value;
-                OnPropertyChanged("Name"); }
+                OnPropertyChanged("productName"); }
         }
         private string _productName { get; set; } = "LAVIEかんたん設定";
         public string productFamily = "Consumer";

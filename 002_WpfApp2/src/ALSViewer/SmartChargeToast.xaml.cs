@@ -49,6 +49,7 @@ namespace WpfApp2.ALSViewer
         {
             actionClose = null;
             actionOpen = null;
+            SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
             CalenderService.ObjectManager.toast1WindowShow = false;
             this.Close();
         }
@@ -60,7 +61,7 @@ namespace WpfApp2.ALSViewer
         /// </summary>
         void Init()
         {
-            SystemEvents.DisplaySettingsChanging += SystemEvents_DisplaySettingsChanged;
+            SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
             Rect desktopWorkingArea = System.Windows.SystemParameters.WorkArea;
             this.Left = desktopWorkingArea.Right - this.Width;
             this.Top = desktopWorkingArea.Bottom - this.Height;
@@ -103,9 +104,9 @@ namespace WpfApp2.ALSViewer
         /// <summary>
         /// Waits for a PowerMgr process in the active console session before showing: up to 60
         /// checks two seconds apart, about two minutes, and the toast is shown even if none
-        /// appears. This blocks the calling thread for the whole wait.
+        /// appears. The wait does not block the calling thread.
         /// </summary>
-        public void ShowWindowToast( Action open)
+        public async void ShowWindowToast( Action open)
         {
             if (CalenderService.ObjectManager.toast1WindowShow == false)
             {
@@ -129,7 +130,7 @@ namespace WpfApp2.ALSViewer
                     if (!isPowerMgr)
                     {
                         loopConut--;
-                        System.Threading.Thread.Sleep(2000);
+                        await System.Threading.Tasks.Task.Delay(2000);
                     }
                 }
                 actionOpen = open;

@@ -45,13 +45,14 @@ namespace WpfApp2.ALSViewer
         {
             actionClose = null;
             actionOpen = null;
+            SystemEvents.DisplaySettingsChanged -= SystemEvents_DisplaySettingsChanged;
             CalenderService.ObjectManager.toast2WindowShow = false;
             this.Close();
         }
 
         void Init()
         {
-            SystemEvents.DisplaySettingsChanging += SystemEvents_DisplaySettingsChanged;
+            SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
             Rect desktopWorkingArea = System.Windows.SystemParameters.WorkArea;
             this.Left = desktopWorkingArea.Right - this.Width;
             this.Top = desktopWorkingArea.Bottom - this.Height;

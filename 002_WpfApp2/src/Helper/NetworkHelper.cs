@@ -801,9 +801,9 @@ namespace WpfApp2.Helper
                 // expected to be in date order.
                 DateTime firstDay = temporaryUserModes.First().inferDate.Date;
                 int weeks = 0;
-                // Each 7-day window with any records adds 2 to weeks, and an empty window adds 1
-                // and ends the loop. With a minimum of 3 and data in every week, weeks goes 2,
-                // then 4, and stops.
+                // Each 7-day window with any records adds 1 to weeks, and an empty window ends
+                // the loop. With a minimum of 3 and data in every week, weeks goes 1, 2, 3, 4,
+                // and stops.
                 while (weeks <= c_week_profile_minimum && userModes.Count() > 0)
                 {
                     DateTime nextDay = firstDay.AddDays(7);
@@ -812,7 +812,6 @@ namespace WpfApp2.Helper
                     {
                         weeks++;
                     }
-                    weeks++;
                     firstDay = nextDay;
                 }
                 if (weeks < c_week_profile_minimum)
@@ -1340,11 +1339,10 @@ namespace WpfApp2.Helper
 
                     if (isMove)
                     {
-                        // If no slot reaches the evening count, this yields null, the next line
-                        // throws, and the catch leaves the times at -1 while isMove stays as
-                        // already set.
+                        // If no slot reaches the evening count, this yields null and the home
+                        // time stays -1.
                         var maxIndexValue = moveCountArray.Select((value, index) => new { value, index }).Where(x => x.value >= c_evening_activities_decision_count).FirstOrDefault();
-                        homeTimeIndex = maxIndexValue.index;
+                        if (maxIndexValue != null) homeTimeIndex = maxIndexValue.index;
                     }
                     foreach (var result in dayNetworkResults)
                     {
@@ -1456,7 +1454,7 @@ namespace WpfApp2.Helper
                     if (isMove)
                     {
                         var maxIndexValue = moveCountArray.Select((value, index) => new { value, index }).Where(x => x.value >= c_evening_activities_decision_count).FirstOrDefault();
-                        homeTimeIndex = maxIndexValue.index;
+                        if (maxIndexValue != null) homeTimeIndex = maxIndexValue.index;
                     }
                     foreach (var result in nightNetworksResult)
                     {
@@ -1475,10 +1473,10 @@ namespace WpfApp2.Helper
             {
                 SmartLogger.Logger.Error("NetworkHelper.FindWorkAndMoveDataMax Has An Exception." + ex.Message);
             }
-            // Shifted indices are wrapped back to clock time. Index 53 gives 26.5 and then 2.5. A
-            // value of exactly 24 is left as 24.
-            double workTime = (workTimeIndex == -1 ? -1 : workTimeIndex / (double)2 > 24 ? (workTimeIndex / (double)2 - 24) : workTimeIndex / (double)2);
-            double homeTime = (homeTimeIndex == -1 ? -1 : homeTimeIndex / (double)2 > 24 ? (homeTimeIndex / (double)2 - 24) : homeTimeIndex / (double)2);
+            // Shifted indices are wrapped back to clock time. Index 53 gives 26.5 and then 2.5, and
+            // index 48 gives 0.
+            double workTime = (workTimeIndex == -1 ? -1 : workTimeIndex / (double)2 >= 24 ? (workTimeIndex / (double)2 - 24) : workTimeIndex / (double)2);
+            double homeTime = (homeTimeIndex == -1 ? -1 : homeTimeIndex / (double)2 >= 24 ? (homeTimeIndex / (double)2 - 24) : homeTimeIndex / (double)2);
             SmartLogger.Logger.Info($"FindWorkAndMoveDataMax WorkIndex:{workTimeIndex}, WorkTime:{workTime}, HomeIndex:{homeTimeIndex},HomeTime:{homeTime} isMove:{isMove}");
             return (workTime, homeTime, isMove);
         }

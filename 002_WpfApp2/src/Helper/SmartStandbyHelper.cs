@@ -3,7 +3,9 @@ using Evritra.VantageService.Utilities.LogUtil;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 
 namespace WpfApp2.Helper
 {
@@ -29,22 +31,24 @@ namespace WpfApp2.Helper
             double smartStandbyModsRate = 0;
 
             List<String> list = new List<string>();
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            EventLogReader eventLogReader = null;
             try
             {
-                var allDayDate = DateTime.Now.AddDays(-allDay).Date;
-                // Local midnight is formatted as if it were UTC with a Z suffix, so the window
-                // edge shifts by the machine's UTC offset.
+                // Local midnight in UTC, as the Z suffix says.
+                var allDayDate = DateTime.Now.AddDays(-allDay).Date.ToUniversalTime();
                 var queryDate = $"{allDayDate.Year}-{allDayDate.Month.ToString("D2")}-{allDayDate.Day.ToString("D2")}" +
                     $"T{allDayDate.Hour.ToString("D2")}:{allDayDate.Minute.ToString("D2")}:{allDayDate.Second.ToString("D2")}.000000000Z";
                 var logName = "Evritra-Power-SmartStandby/Operational";
                 var xPathQuery = $"*[System[TimeCreated[@SystemTime >= '{queryDate}']]]";
                 var eventLogQuery = new EventLogQuery(logName, PathType.LogName, xPathQuery);
-                var eventLogReader = new EventLogReader(eventLogQuery);
+                eventLogReader = new EventLogReader(eventLogQuery);
+                // Descriptions are formatted in the thread's culture, so it is English while the
+                // log is read, whatever the display language.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 
                 for (var eventInstance = eventLogReader.ReadEvent(); eventInstance != null; eventInstance = eventLogReader.ReadEvent())
                 {
-                    // Matching is done on the localized description text, so only an English
-                    // message matches.
                     if (eventInstance.FormatDescription() == "The wake was initiated by Smart Standby.")
                     {
                         var des = eventInstance.FormatDescription();
@@ -54,6 +58,7 @@ namespace WpfApp2.Helper
                             list.Add(eventInstance.TimeCreated?.Date.ToString());
                         }
                     }
+                    eventInstance.Dispose();
                 }
                 // Dates are de-duplicated as strings, so several wakes on one day count once.
                 smartStandbyModsRate = (double)list.Count() / allDay;
@@ -65,6 +70,11 @@ namespace WpfApp2.Helper
             catch (Exception ex)
             {
                 Logger.Error($"GetSmartStandbyModsRate Has An Exception: {ex.Message}");
+            }
+            finally
+            {
+                eventLogReader?.Dispose();
+                Thread.CurrentThread.CurrentCulture = culture;
             }
             return smartStandbyModsRate;
         }

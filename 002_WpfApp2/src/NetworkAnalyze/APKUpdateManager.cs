@@ -350,6 +350,7 @@ namespace WpfApp2.Helper
                 IntPtr pActiveSchemeGuid = IntPtr.Zero;
                 uint rs = Constant.PowerGetActiveScheme(IntPtr.Zero, ref pActiveSchemeGuid);
                 Guid activeSchemeGuid = (Guid)System.Runtime.InteropServices.Marshal.PtrToStructure(pActiveSchemeGuid, typeof(Guid));
+                Constant.LocalFree(pActiveSchemeGuid);
                 // This reads the DC (battery) index of adaptive display brightness in the active
                 // power scheme.
                 Constant.PowerReadDCValueIndex(IntPtr.Zero, activeSchemeGuid, Constant.GUID_VIDEO_SUBGROUP, Constant.GUID_VIDEO_ADAPTIVE_DISPLAY_BRIGHTNESS, out alsState);
@@ -369,6 +370,7 @@ namespace WpfApp2.Helper
                 IntPtr pActiveSchemeGuid = IntPtr.Zero;
                 Constant.PowerGetActiveScheme(IntPtr.Zero, ref pActiveSchemeGuid);
                 Guid activeSchemeGuid = (Guid)System.Runtime.InteropServices.Marshal.PtrToStructure(pActiveSchemeGuid, typeof(Guid));
+                Constant.LocalFree(pActiveSchemeGuid);
                 Constant.PowerWriteDCValueIndex(IntPtr.Zero, activeSchemeGuid, Constant.GUID_VIDEO_SUBGROUP, Constant.GUID_VIDEO_ADAPTIVE_DISPLAY_BRIGHTNESS, val);
                 Constant.PowerSetActiveScheme(IntPtr.Zero, activeSchemeGuid);
             }
