@@ -288,7 +288,7 @@ namespace Canlender
                 {
                     res.Ui = true;
                     res.State = Calender.CalenderInfoResponse.NO_INTERNET;
-                    return res; ;
+                    return res;
                 }
                 
 
@@ -419,8 +419,6 @@ namespace Canlender
             try
             {
 
-                string currentPath = Environment.CurrentDirectory;
-
                 if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\google"))
                     Directory.Delete(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\google", true);
                 if (Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\NEC\Vantage\token\outlook"))
@@ -437,8 +435,6 @@ namespace Canlender
         {
             try
             {
-
-                string currentPath = Environment.CurrentDirectory;
 
                 // Any label other than Outlook's, Google's included, deletes the Outlook folder.
                 if (type == outlookType)

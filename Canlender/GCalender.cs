@@ -30,10 +30,10 @@ namespace Canlender
 {
     public  class GCalender : ICalendar
     {
-        private static object obj = new object();
+        private static object instanceLock = new object();
         private static GCalender calendar = null;
 
-        private static int timeINterval = Constant.SCAN_INTERVAL;
+        private static int timeInterval = Constant.SCAN_INTERVAL;
 
         public System.Timers.Timer cTimer { get => _gTimer; set => _gTimer = value; }
 
@@ -45,7 +45,7 @@ namespace Canlender
         /// Interval is read from the static at construction, so registry changes made in
         /// Controller.Init only reach instances built afterwards. 900 seconds gives 900000 ms.
         /// </summary>
-        System.Timers.Timer _gTimer = new System.Timers.Timer(TimeSpan.FromSeconds(timeINterval).TotalMilliseconds);
+        System.Timers.Timer _gTimer = new System.Timers.Timer(TimeSpan.FromSeconds(timeInterval).TotalMilliseconds);
 
         private  string iCalUID = string.Empty;
 
@@ -106,7 +106,7 @@ namespace Canlender
         {
             if (calendar == null)
             {
-                lock (obj)
+                lock (instanceLock)
                 {
                     if (calendar == null)
                     {
@@ -306,11 +306,11 @@ namespace Canlender
             gMeeting.Clear();
             ngMeeting.Clear();
 
-            Google.Apis.Calendar.v3.Data.Events calendar = (Google.Apis.Calendar.v3.Data.Events)obj;
+            Google.Apis.Calendar.v3.Data.Events events = (Google.Apis.Calendar.v3.Data.Events)obj;
 
             List<MeetingData> meetingList = new List<MeetingData>();
 
-            foreach (var eventItem in calendar.Items)
+            foreach (var eventItem in events.Items)
             {
                 //获取会议数据
 
@@ -383,7 +383,7 @@ namespace Canlender
                 if (credential != null && credential.Token.IsStale)
                 {
                     // Blocks the timer thread until the refresh completes.
-                    bool success = Task.Run(async () => await credential.RefreshTokenAsync(CancellationToken.None)).Result;
+                    Task.Run(async () => await credential.RefreshTokenAsync(CancellationToken.None)).Wait();
 
                 }
 

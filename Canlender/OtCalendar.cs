@@ -28,7 +28,7 @@ namespace Canlender
     /// </summary>
     public class OtCalendar : ICalendar
     {
-        private static int timeINterval = Constant.SCAN_INTERVAL;
+        private static int timeInterval = Constant.SCAN_INTERVAL;
 
 
         private static OutlookInfo info = null;
@@ -44,7 +44,7 @@ namespace Canlender
         /// becomes 60000.
         /// </summary>
         private System.Timers.Timer _otTimer = new System.Timers.Timer(
-            TimeSpan.FromSeconds(timeINterval).TotalMilliseconds
+            TimeSpan.FromSeconds(timeInterval).TotalMilliseconds
         );
         public System.Timers.Timer cTimer { get { return _otTimer; } set { _otTimer = value; } }
         private User user = null;
@@ -56,7 +56,7 @@ namespace Canlender
 
 
         public OtCalendar() {
-            cTimer.Elapsed += GTimer_Elapsed;
+            cTimer.Elapsed += OtTimer_Elapsed;
             // The client id is read in the constructor, so Login needs this info to be available
             // before it runs.
             info = CustomHelper.GetOutlookInfo();
@@ -65,7 +65,7 @@ namespace Canlender
 
 
 
-        private void GTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void OtTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
                ScanMeetingInfo();
         }
@@ -142,7 +142,7 @@ namespace Canlender
             {
                 if (graphClient !=  null)
                 {
-                    var timeZome = TimeZoneInfo.Local.Id;
+                    var timeZone = TimeZoneInfo.Local.Id;
                     // Uses RFC1123 UTC strings for a window that runs from now to 24 hours from
                     // now.
                     var startTime = DateTime.UtcNow.ToString("r");
@@ -150,11 +150,11 @@ namespace Canlender
 
                     List<Option> Options = new List<Option>
                                             {
-                                                new QueryOption("StartDateTime", startTime.ToString()),
-                                                new QueryOption("EndDateTime", endTime.ToString()),
-                                                new HeaderOption("Prefer", "outlook.timezone=\"" + timeZome +"\"")
+                                                new QueryOption("StartDateTime", startTime),
+                                                new QueryOption("EndDateTime", endTime),
+                                                new HeaderOption("Prefer", "outlook.timezone=\"" + timeZone +"\"")
                                             };
-                    Console.WriteLine(startTime.ToString() + ", " + endTime.ToString() + ", " + timeZome);
+                    Console.WriteLine(startTime + ", " + endTime + ", " + timeZone);
                     // Events are sorted by start time because DataAnalysis only compares each
                     // event with the last merged block.
                     var results = graphClient.Me.CalendarView.Request(Options).OrderBy("start/DateTime").GetAsync().Result;
@@ -224,7 +224,7 @@ namespace Canlender
 
             // Setting the interval again restarts a running timer, so the next scan is timed from
             // this point.
-            cTimer.Interval = TimeSpan.FromSeconds(timeINterval).TotalMilliseconds;
+            cTimer.Interval = TimeSpan.FromSeconds(timeInterval).TotalMilliseconds;
 
             IUserCalendarViewCollectionPage results = (IUserCalendarViewCollectionPage)obj;
 

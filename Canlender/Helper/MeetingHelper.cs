@@ -61,13 +61,13 @@ namespace Canlender.Helper {
             float acdcRate = GetAcDcRate();
             // When the on-battery rate is above the threshold, a shorter minimum meeting length
             // applies.
-            int minute = (acdcRate > Constant.METTING_RATE) ? Constant.LOW_DC_METTING : Constant.HIGHT_DC_METTING;
+            int minTime = (acdcRate > Constant.METTING_RATE) ? Constant.LOW_DC_METTING : Constant.HIGHT_DC_METTING;
             foreach (MeetingData meeting in meetingDatas)
             {
                 maxTime = Math.Max(maxTime, meeting.total_time);
             }
 
-            return (maxTime >= minute);
+            return (maxTime >= minTime);
         }
 
         public static MeetingData OtMeetingConvert(Microsoft.Graph.Event meetingEvent)
@@ -121,7 +121,7 @@ namespace Canlender.Helper {
                     else
                     {
                         MeetingData lastMeeting = mergeMeeting.Last();
-                        int lastPostion = mergeMeeting.Count - 1;
+                        int lastPosition = mergeMeeting.Count - 1;
                         //合并连续会议
                         if (meeting.meetingStart <= lastMeeting.meetingEnd ||
                             meeting.meetingStart.AddSeconds(-Constant.FILL_METTING_INTERVAL) <= lastMeeting.meetingEnd)
@@ -138,7 +138,7 @@ namespace Canlender.Helper {
                             {
                                 continue;
                             }
-                            mergeMeeting.RemoveAt(lastPostion);
+                            mergeMeeting.RemoveAt(lastPosition);
                         }
                         mergeMeeting.Add(meeting);
                     }
@@ -159,13 +159,13 @@ namespace Canlender.Helper {
 
         public static void SaveMettingtoReg(List<MeetingData> meetings)
         {
-            var resolver = new JsonSerializerSettings
+            var settings = new JsonSerializerSettings
             {
                 DateFormatString = "yyyy-MM-dd HH:mm:ss"
             };
 
             // Dates are stored as local "yyyy-MM-dd HH:mm:ss" strings in a JSON array.
-            registryHelper.WriteValue(Constant.CALENDER_REG_PATH+"\\" + "meeting", "meeting", JsonConvert.SerializeObject(meetings, resolver), true, RegistryUtil.RegistryValueType.String);
+            registryHelper.WriteValue(Constant.CALENDER_REG_PATH+"\\" + "meeting", "meeting", JsonConvert.SerializeObject(meetings, settings), true, RegistryUtil.RegistryValueType.String);
 
         }
 

@@ -25,7 +25,6 @@ namespace Canlender.Helper
                 {
                     try
                     {
-                        String appDir = System.IO.Path.GetDirectoryName(System.IO.Path.GetDirectoryName(Constant.MEETING_TOKEN_FILE));
                         if (!System.IO.Directory.Exists(Constant.MEETING_TOKEN_FOLDER))
                         {
                             System.IO.Directory.CreateDirectory(Constant.MEETING_TOKEN_FOLDER);
