@@ -115,7 +115,7 @@ namespace WpfApp2.Helper
                         int spaceEndMin = 0;
                         foreach (NetworkData eachTimeItem in dateItems)
                         {
-                            double endTime = (double)eachTimeItem.hour + 0.5 * (double)eachTimeItem.half;
+                            double endTime = eachTimeItem.hour + 0.5 * eachTimeItem.half;
                             double hours = endTime - (spaceStartHour + spaceStartMin * 0.5);
                             // This fills short silent gaps inside one network's day. The gap is
                             // measured from the previous slot to this one. It must exceed one
@@ -202,7 +202,7 @@ namespace WpfApp2.Helper
                         int spaceEndMin = 0;
                         foreach (NetworkData eachTimeItem in dateItems)
                         {
-                            double endTime = (double)eachTimeItem.hour + 0.5 * (double)eachTimeItem.half;
+                            double endTime = eachTimeItem.hour + 0.5 * eachTimeItem.half;
                             double hours = endTime - (spaceStartHour + spaceStartMin * 0.5);
                             // The limit comes from the Hours component of a TimeSpan, which drops
                             // minutes and wraps past a day. For example, 10800 s gives 3, 5400 s
@@ -284,7 +284,7 @@ namespace WpfApp2.Helper
                         foreach (var eachTimeItem in networkDateItems.OrderBy(x => x.hour).ThenBy(x => x.half))
                         {
                             int timeIndex = 0;
-                            double timePoint = (double)eachTimeItem.hour + 0.5 * (double)eachTimeItem.half;
+                            double timePoint = eachTimeItem.hour + 0.5 * eachTimeItem.half;
                             // The slot index is the time of day times two, so 8:30 goes to index
                             // 17. Each day therefore has one cell per half hour.
                             timeIndex = (int)(timePoint * 2);
@@ -317,25 +317,24 @@ namespace WpfApp2.Helper
                     //计算每个网络的权重平均值
                     for (int i = 0; i < Constant.simple_data_length; i++)
                     {
-                        double value = i / (double)2;
+                        double slotTime = i / 2.0;
                         //每个时间轴的权重计算
-                        double value2 = networkResult.dayDatas.Sum(x => x.times[i]);//计算每个点的权重
+                        double slotWeight = networkResult.dayDatas.Sum(x => x.times[i]);//计算每个点的权重
                         // meanTime is the weighted mean hour of the network's activity. For
                         // example, equal weight at 8:00 and 9:00 gives 8.5. If staticCount is 0,
                         // the division gives NaN and meanTime becomes NaN.
-                        double value3 = value2 / networkResult.staticCount;//计算每个时间点占比
-                        double value4 = value3 * value;
-                        networkResult.meanTime += value4;
+                        double slotShare = slotWeight / networkResult.staticCount;//计算每个时间点占比
+                        networkResult.meanTime += slotShare * slotTime;
                     }
                     networkResults.Add(networkResult);
                 }
 
-                foreach (var iii in networkResults)
+                foreach (var networkResult in networkResults)
                 {
-                    SmartLogger.Logger.Info($"========> netId {iii.netId}  staticCount: {iii.staticCount}, meanTime: {iii.meanTime}, ");
-                    foreach (var iiii in iii.dayDatas)
+                    SmartLogger.Logger.Info($"========> netId {networkResult.netId}  staticCount: {networkResult.staticCount}, meanTime: {networkResult.meanTime}, ");
+                    foreach (var dayData in networkResult.dayDatas)
                     {
-                        SmartLogger.Logger.Info($"{iiii.recordDate} firstTime:{iiii.firstTimeIndex / (double)2}, lastTime: {iiii.lastTimeIndex / (double)2}, dayDuration:{iiii.duration}, datAttenution:{iiii.attenutionCount}, dayAttenuationArray:[{string.Join(" , ", iiii.times)}]\n");
+                        SmartLogger.Logger.Info($"{dayData.recordDate} firstTime:{dayData.firstTimeIndex / 2.0}, lastTime: {dayData.lastTimeIndex / 2.0}, dayDuration:{dayData.duration}, datAttenution:{dayData.attenutionCount}, dayAttenuationArray:[{string.Join(" , ", dayData.times)}]\n");
                     }
 
                 }
@@ -363,57 +362,57 @@ namespace WpfApp2.Helper
 
                 bool isReverse = false;
 
-                double sunValue = 0;
-                double showValue = 0;
+                double sumValue = 0;
+                double meanValue = 0;
                 foreach (var item in networkResults)
                 {
-                    sunValue += item.staticCount;
+                    sumValue += item.staticCount;
                 }
 
                 foreach (var data in networkResults)
                 {
-                    // showValue is the mean of all networks' meanTime, weighted by each network's
+                    // meanValue is the mean of all networks' meanTime, weighted by each network's
                     // share of total weight. If every staticCount is 0, this is NaN, all
                     // comparisons below are false, and the result is not reversed.
-                    showValue += (data.staticCount / sunValue) * data.meanTime;
+                    meanValue += (data.staticCount / sumValue) * data.meanTime;
                 }
 
                 // Shift work is assumed when the overall weighted mean falls in the night window,
                 // with its end taken on the next day in the shifted scale. For example, with night
                 // 20 to 6, the range is 20 to 30.
-                isReverse = (showValue >= c_nighttable_start && showValue <= c_nighttable_end + 24) ? true : false;
+                isReverse = (meanValue >= c_nighttable_start && meanValue <= c_nighttable_end + 24) ? true : false;
 
-                foreach (var iii in networkResults)
+                foreach (var networkResult in networkResults)
                 {
-                    // With canReverse false, the daytime window always decides, whatever showValue
+                    // With canReverse false, the daytime window always decides, whatever meanValue
                     // is.
                     if (canReverse && isReverse)
                     {
-                        iii.reverse = true;
+                        networkResult.reverse = true;
                         // In reversed mode, a network whose mean falls in the night window is
                         // classed as the non-day side, and every other network as the day side.
-                        if (iii.meanTime >= c_nighttable_start && iii.meanTime <= c_nighttable_end + 24)
+                        if (networkResult.meanTime >= c_nighttable_start && networkResult.meanTime <= c_nighttable_end + 24)
                         {
-                            iii.dayType = false;
+                            networkResult.dayType = false;
                         }
                         else
                         {
-                            iii.dayType = true;
+                            networkResult.dayType = true;
                         }
                     }
                     else
                     {
-                        iii.reverse = false;
-                        if (iii.meanTime >= c_daytable_start && iii.meanTime <= c_daytable_end)
+                        networkResult.reverse = false;
+                        if (networkResult.meanTime >= c_daytable_start && networkResult.meanTime <= c_daytable_end)
                         {
-                            iii.dayType = true;
+                            networkResult.dayType = true;
                         }
                         else
                         {
-                            iii.dayType = false;
+                            networkResult.dayType = false;
                         }
                     }
-                    SmartLogger.Logger.Info($"DivideDayAndNight NetId {iii.netId} dayType:{iii.dayType}");
+                    SmartLogger.Logger.Info($"DivideDayAndNight NetId {networkResult.netId} dayType:{networkResult.dayType}");
                 }
             }
             catch (System.Exception ex)
@@ -433,33 +432,33 @@ namespace WpfApp2.Helper
                 SmartLogger.Logger.Info($"DivideBaseAndOutdoor Start.");
                 int c_id_recgnition_count = ObjectManager.GeSmartchargeConfigInstance().c_id_recgnition_count;
                 double c_id_ac_threshold_rate = ObjectManager.GeSmartchargeConfigInstance().c_id_ac_threshold_rate;
-                foreach (var iii in networkResults)
+                foreach (var networkResult in networkResults)
                 {
                     // This is the share of the network's records with ac == 1. A network with no
                     // records gives NaN, which is treated as 0 here.
-                    double value = (double)iii.acCount / (double)iii.recordCount;
+                    double value = (double)networkResult.acCount / networkResult.recordCount;
                     if (double.IsNaN(value))
                     {
                         value = 0;
                     }
                     // A network seen on fewer distinct days than c_id_recgnition_count is always
                     // classed as non-base, whatever its ac rate.
-                    if (iii.dayDatas.Count() >= c_id_recgnition_count)
+                    if (networkResult.dayDatas.Count() >= c_id_recgnition_count)
                     {
                         if (value > c_id_ac_threshold_rate)
                         {
-                            iii.baseType = true;// 基站
+                            networkResult.baseType = true;// 基站
                         }
                         else
                         {
-                            iii.baseType = false;
+                            networkResult.baseType = false;
                         }
                     }
                     else
                     {
-                        iii.baseType = false;
+                        networkResult.baseType = false;
                     }
-                    SmartLogger.Logger.Info($"DivideBaseAndOutdoor NetId {iii.netId} acRate:{value}, baseType:{iii.baseType}");
+                    SmartLogger.Logger.Info($"DivideBaseAndOutdoor NetId {networkResult.netId} acRate:{value}, baseType:{networkResult.baseType}");
                 }
             }
             catch (System.Exception ex)
@@ -1098,7 +1097,7 @@ namespace WpfApp2.Helper
                     foreach (var eachTimeItem in networkDateItems)
                     {
                         int timeIndex = 0;
-                        double timePoint = (double)eachTimeItem.hour + 0.5 * (double)eachTimeItem.half;
+                        double timePoint = eachTimeItem.hour + 0.5 * eachTimeItem.half;
                         
                         // Slots before c_nighttable_end are moved to the next day's range by
                         // adding 24 hours, so a night that spans midnight stays in one continuous
@@ -1141,25 +1140,25 @@ namespace WpfApp2.Helper
                 {
                     // Because of the shift past midnight, meanTime here can exceed 24. For
                     // example, a network seen mostly around 1:00 gets a value near 25.
-                    double value = i / (double)2;
+                    double slotTime = i / 2.0;
                     //每个时间轴的权重计算
-                    double value2 = networkResult.dayDatas.Sum(x => x.times[i]);//计算每个点的权重
-                    double value3 = value2 / networkResult.staticCount;//计算每个时间点占比
-                    double value4 = value3 * value;
-                    networkResult.meanTime += value4;
+                    double slotWeight = networkResult.dayDatas.Sum(x => x.times[i]);//计算每个点的权重
+                    double slotShare = slotWeight / networkResult.staticCount;//计算每个时间点占比
+                    double weightedTime = slotShare * slotTime;
+                    networkResult.meanTime += weightedTime;
                     // This logs every slot for every network, so the amount of logging grows with
                     // max_data_length times the number of networks.
-                    SmartLogger.Logger.Info($"{networkResult.netId} time {value} {value2} - {value3} - {value4}");
+                    SmartLogger.Logger.Info($"{networkResult.netId} time {slotTime} {slotWeight} - {slotShare} - {weightedTime}");
                 }
                 networkResults.Add(networkResult);
             }
 
-            foreach (var iii in networkResults)
+            foreach (var networkResult in networkResults)
             {
-                SmartLogger.Logger.Info($"netId {iii.netId}  staticCount: {iii.staticCount}, meanTime: {iii.meanTime}");
-                foreach (var iiii in iii.dayDatas)
+                SmartLogger.Logger.Info($"netId {networkResult.netId}  staticCount: {networkResult.staticCount}, meanTime: {networkResult.meanTime}");
+                foreach (var dayData in networkResult.dayDatas)
                 {
-                    SmartLogger.Logger.Info($"{iiii.recordDate} dayDuration:{iiii.duration}, datAttenution:{iiii.attenutionCount}, dayAttenuationArray:[{string.Join(" , ", iiii.times)}]\n");
+                    SmartLogger.Logger.Info($"{dayData.recordDate} dayDuration:{dayData.duration}, datAttenution:{dayData.attenutionCount}, dayAttenuationArray:[{string.Join(" , ", dayData.times)}]\n");
                 }
 
             }
@@ -1185,22 +1184,22 @@ namespace WpfApp2.Helper
                     return (workTimeIndex, homeTimeIndex, isMove);
                 }
 
-                foreach (var aaa in dayNetworkResults)
+                foreach (var dayNetwork in dayNetworkResults)
                 {
-                    foreach (var dayData in aaa.dayDatas)
+                    foreach (var dayData in dayNetwork.dayDatas)
                     {
-                        foreach (var bbb in nightNetworkResults)
+                        foreach (var nightNetwork in nightNetworkResults)
                         {
                             // A day counts as a move when, on the same date, some night network's
                             // first slot comes more than one half hour after this day network's
                             // last slot. Only the first such night network is counted, because of
                             // the break.
-                            var nighData = bbb.dayDatas.Where(x => x.recordDate.Date == dayData.recordDate.Date && x.firstTimeIndex > dayData.lastTimeIndex + 1);
-                            if(nighData.Count() > 0)
+                            var nightData = nightNetwork.dayDatas.Where(x => x.recordDate.Date == dayData.recordDate.Date && x.firstTimeIndex > dayData.lastTimeIndex + 1);
+                            if(nightData.Count() > 0)
                             {
                                 dayData.isMove = true;
-                                aaa.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
-                                SmartLogger.Logger.Info($"FindWorkAndMoveData NetId {aaa.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / (double)2}, night:{nighData.First().firstTimeIndex / (double)2}");
+                                dayNetwork.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
+                                SmartLogger.Logger.Info($"FindWorkAndMoveData NetId {dayNetwork.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / 2.0}, night:{nightData.First().firstTimeIndex / 2.0}");
                                 break;
                             }
                         }
@@ -1241,8 +1240,8 @@ namespace WpfApp2.Helper
             {
                 SmartLogger.Logger.Error("NetworkHelper.FindWorkAndMoveData Has An Exception." + ex.Message);
             }
-            double workTime = (workTimeIndex == -1 ? -1 : workTimeIndex / (double)2);
-            double homeTime = (homeTimeIndex == -1 ? -1 : homeTimeIndex / (double)2);
+            double workTime = (workTimeIndex == -1 ? -1 : workTimeIndex / 2.0);
+            double homeTime = (homeTimeIndex == -1 ? -1 : homeTimeIndex / 2.0);
             SmartLogger.Logger.Info($"FindWorkAndMoveData WorkIndex:{workTimeIndex}, WorkTime:{workTime}, HomeIndex:{homeTimeIndex},HomeTime:{homeTime} isMove:{isMove}");
             return (workTime, homeTime, isMove);
         }
@@ -1301,21 +1300,21 @@ namespace WpfApp2.Helper
                         return (workTimeIndex, homeTimeIndex, isMove);
                     }
 
-                    foreach (var aaa in dayBaseNetworksResults)
+                    foreach (var baseNetwork in dayBaseNetworksResults)
                     {
-                        foreach (var dayData in aaa.dayDatas)
+                        foreach (var dayData in baseNetwork.dayDatas)
                         {
-                            foreach (var bbb in nightOutNetworkResults)
+                            foreach (var outNetwork in nightOutNetworkResults)
                             {
                                 // In the normal case, a move is a base day network whose last slot
                                 // is followed, on the same date, by a non-base night network
                                 // starting more than one slot later.
-                                var nighData = bbb.dayDatas.Where(x => x.recordDate.Date == dayData.recordDate.Date && x.firstTimeIndex > dayData.lastTimeIndex + 1);
-                                if (nighData.Count() > 0)
+                                var nightData = outNetwork.dayDatas.Where(x => x.recordDate.Date == dayData.recordDate.Date && x.firstTimeIndex > dayData.lastTimeIndex + 1);
+                                if (nightData.Count() > 0)
                                 {
                                     dayData.isMove = true;
-                                    aaa.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
-                                    SmartLogger.Logger.Info($"FindWorkAndMoveDataMax NetId {aaa.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / (double)2}, night:{nighData.First().firstTimeIndex / (double)2}");
+                                    baseNetwork.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
+                                    SmartLogger.Logger.Info($"FindWorkAndMoveDataMax NetId {baseNetwork.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / 2.0}, night:{nightData.First().firstTimeIndex / 2.0}");
                                     break;
                                 }
                             }
@@ -1366,11 +1365,11 @@ namespace WpfApp2.Helper
                     }
 
                     //晚上出去的用户，
-                    foreach (var aaa in nightBaseNetworksResults)
+                    foreach (var baseNetwork in nightBaseNetworksResults)
                     {
-                        foreach (var dayData in aaa.dayDatas)
+                        foreach (var dayData in baseNetwork.dayDatas)
                         {
-                            foreach (var bbb in dayOutNetworkResults)
+                            foreach (var outNetwork in dayOutNetworkResults)
                             {
                                 // Base night days that end before index 10 (5:00) are skipped
                                 // entirely for this network.
@@ -1380,7 +1379,7 @@ namespace WpfApp2.Helper
                                 }
                                 DateTime nextDate = dayData.recordDate.AddDays(1).Date;
                                 bool moveFound = false;
-                                var currentDayNetwork = bbb.dayDatas.Where(x => x.recordDate.Date == dayData.recordDate.Date);
+                                var currentDayNetwork = outNetwork.dayDatas.Where(x => x.recordDate.Date == dayData.recordDate.Date);
                                 if (currentDayNetwork.Count() > 0)
                                 {
                                     var data = currentDayNetwork.First();
@@ -1419,23 +1418,22 @@ namespace WpfApp2.Helper
                                     if (moveFound)
                                     {
                                         dayData.isMove = true;
-                                        aaa.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
-                                        SmartLogger.Logger.Info($"FindWorkAndMoveDataMax NetId {aaa.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / (double)2}, night:{data.firstTimeIndex / (double)2}");
+                                        baseNetwork.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
+                                        SmartLogger.Logger.Info($"FindWorkAndMoveDataMax NetId {baseNetwork.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / 2.0}, night:{data.firstTimeIndex / 2.0}");
                                     }
                                 }
                                 // Indices 48 to 57 are the next calendar day's 0:00 to 4:30,
                                 // shifted by TramsformMax. A day network starting there also
                                 // counts as a move.
-                                var nighData = bbb.dayDatas.Where(x => (x.recordDate.Date == nextDate && x.firstTimeIndex >= 48 && x.firstTimeIndex <= 57 && x.firstTimeIndex > dayData.lastTimeIndex + 1));
-                                var nightList = nighData.ToList();
+                                var nightData = outNetwork.dayDatas.Where(x => (x.recordDate.Date == nextDate && x.firstTimeIndex >= 48 && x.firstTimeIndex <= 57 && x.firstTimeIndex > dayData.lastTimeIndex + 1));
 
                                 // In this branch both checks can add weight for the same day and
                                 // network, so one day can count more than once.
-                                if (nighData.Count() > 0)
+                                if (nightData.Count() > 0)
                                 {
                                     dayData.isMove = true;
-                                    aaa.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
-                                    SmartLogger.Logger.Info($"FindWorkAndMoveDataMax NetId {aaa.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / (double)2}, night:{nighData.First().firstTimeIndex / (double)2}");
+                                    baseNetwork.moveCountArray[dayData.lastTimeIndex] += dayData.attenutionCount;
+                                    SmartLogger.Logger.Info($"FindWorkAndMoveDataMax NetId {baseNetwork.netId} {dayData.recordDate} move at {dayData.lastTimeIndex / 2.0}, night:{nightData.First().firstTimeIndex / 2.0}");
                                 }
                             }
                         }
@@ -1475,8 +1473,8 @@ namespace WpfApp2.Helper
             }
             // Shifted indices are wrapped back to clock time. Index 53 gives 26.5 and then 2.5, and
             // index 48 gives 0.
-            double workTime = (workTimeIndex == -1 ? -1 : workTimeIndex / (double)2 >= 24 ? (workTimeIndex / (double)2 - 24) : workTimeIndex / (double)2);
-            double homeTime = (homeTimeIndex == -1 ? -1 : homeTimeIndex / (double)2 >= 24 ? (homeTimeIndex / (double)2 - 24) : homeTimeIndex / (double)2);
+            double workTime = (workTimeIndex == -1 ? -1 : workTimeIndex / 2.0 >= 24 ? (workTimeIndex / 2.0 - 24) : workTimeIndex / 2.0);
+            double homeTime = (homeTimeIndex == -1 ? -1 : homeTimeIndex / 2.0 >= 24 ? (homeTimeIndex / 2.0 - 24) : homeTimeIndex / 2.0);
             SmartLogger.Logger.Info($"FindWorkAndMoveDataMax WorkIndex:{workTimeIndex}, WorkTime:{workTime}, HomeIndex:{homeTimeIndex},HomeTime:{homeTime} isMove:{isMove}");
             return (workTime, homeTime, isMove);
         }
