@@ -11,7 +11,7 @@ namespace CalenderService
     public class ObjectManager
     {
         public static bool alsWindowShow = false;
-        public static bool samrtchargeWindowShow = false;
+        public static bool smartchargeWindowShow = false;
         public static bool toast1WindowShow = false;
         public static bool toast2WindowShow = false;
         public static bool toast3WindowShow = false;

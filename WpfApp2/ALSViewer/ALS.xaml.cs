@@ -21,7 +21,7 @@ namespace WpfApp2.ALSViewer {
         private static extern System.IntPtr SetParent(System.IntPtr hWndChild, System.IntPtr hWndNewParent);
 
         [DllImport("user32.dll", EntryPoint = "EnableWindow")]
-        private static extern System.IntPtr EnableWindow(System.IntPtr hWndChild, bool falg);
+        private static extern System.IntPtr EnableWindow(System.IntPtr hWndChild, bool flag);
 
         [DllImport("user32.dll", EntryPoint = "FindWindow")]
         private static extern System.IntPtr FindWindow(string lpClassName, string lpWindowName);

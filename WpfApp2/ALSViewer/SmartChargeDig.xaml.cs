@@ -24,7 +24,7 @@ namespace WpfApp2.ALSViewer
         /// </summary>
         private void SmartChargeDig_Closed(object sender, EventArgs e)
         {
-            CalenderService.ObjectManager.samrtchargeWindowShow = false;
+            CalenderService.ObjectManager.smartchargeWindowShow = false;
         }
 
         /// <summary>
@@ -39,9 +39,9 @@ namespace WpfApp2.ALSViewer
             // replaces the action the open dialog's accept will run.
             smartAction = action;
 
-            if (CalenderService.ObjectManager.samrtchargeWindowShow == false)
+            if (CalenderService.ObjectManager.smartchargeWindowShow == false)
             {
-                CalenderService.ObjectManager.samrtchargeWindowShow = true;
+                CalenderService.ObjectManager.smartchargeWindowShow = true;
                 smart1.Visibility = Visibility.Hidden;
                 smart2.Visibility = Visibility.Hidden;
                 smart3.Visibility = Visibility.Hidden;

@@ -24,7 +24,7 @@ namespace WpfApp2.ALSViewer
         public SmartChargeToast()
         {
             InitializeComponent();
-            this.Closed += SmartChargeDig_Closed;
+            this.Closed += SmartChargeToast_Closed;
             Init();
             actionOpen = null;
             actionClose = null;
@@ -45,7 +45,7 @@ namespace WpfApp2.ALSViewer
         /// Runs on Closed and from the buttons. The flag reset lets the next ShowWindowToast
         /// display again.
         /// </summary>
-        private void SmartChargeDig_Closed(object sender, EventArgs e)
+        private void SmartChargeToast_Closed(object sender, EventArgs e)
         {
             actionClose = null;
             actionOpen = null;
@@ -66,9 +66,9 @@ namespace WpfApp2.ALSViewer
             this.Left = desktopWorkingArea.Right - this.Width;
             this.Top = desktopWorkingArea.Bottom - this.Height;
             Topmost = true;
-            this.ContentRendered += MainWindow_ContentRendered;
+            this.ContentRendered += SmartChargeToast_ContentRendered;
         }
-        private void MainWindow_ContentRendered(object sender, EventArgs e)
+        private void SmartChargeToast_ContentRendered(object sender, EventArgs e)
         {
             Topmost = false;
         }
@@ -88,7 +88,7 @@ namespace WpfApp2.ALSViewer
             actionOpen?.Invoke();
             System.Diagnostics.ProcessStartInfo si = new System.Diagnostics.ProcessStartInfo(@"caltetix-settings:PARAM?page=battery&link=smartcharge");
             System.Diagnostics.Process.Start(si);
-            this.SmartChargeDig_Closed(sender, e);
+            this.SmartChargeToast_Closed(sender, e);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace WpfApp2.ALSViewer
         private void Button_Click_Close(object sender, RoutedEventArgs e)
         {
             actionOpen?.Invoke();
-            this.SmartChargeDig_Closed(sender, e);
+            this.SmartChargeToast_Closed(sender, e);
         }
         [DllImport("kernel32.dll")]
         private static extern int WTSGetActiveConsoleSessionId();
@@ -113,10 +113,10 @@ namespace WpfApp2.ALSViewer
                 // Set before the wait so a second call during those two minutes is ignored.
                 CalenderService.ObjectManager.toast1WindowShow = true;
                 int consoleSessionId = WTSGetActiveConsoleSessionId();
-                int loopConut = 60;
+                int loopCount = 60;
                 bool isPowerMgr = false;
 
-                while (loopConut>0 && !isPowerMgr)
+                while (loopCount>0 && !isPowerMgr)
                 {
                     System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName("PowerMgr");
                     foreach (System.Diagnostics.Process process in processes)
@@ -129,7 +129,7 @@ namespace WpfApp2.ALSViewer
                     }
                     if (!isPowerMgr)
                     {
-                        loopConut--;
+                        loopCount--;
                         await System.Threading.Tasks.Task.Delay(2000);
                     }
                 }

@@ -23,7 +23,7 @@ namespace WpfApp2.ALSViewer
         public SmartChargeToast2()
         {
             InitializeComponent();
-            this.Closed += SmartChargeDig_Closed;
+            this.Closed += SmartChargeToast2_Closed;
             Init();
             actionOpen = null;
             actionClose = null;
@@ -41,7 +41,7 @@ namespace WpfApp2.ALSViewer
         /// <summary>
         /// Clears both actions and the toast2 flag, allowing the next ShowWindowToast call.
         /// </summary>
-        private void SmartChargeDig_Closed(object sender, EventArgs e)
+        private void SmartChargeToast2_Closed(object sender, EventArgs e)
         {
             actionClose = null;
             actionOpen = null;
@@ -57,9 +57,9 @@ namespace WpfApp2.ALSViewer
             this.Left = desktopWorkingArea.Right - this.Width;
             this.Top = desktopWorkingArea.Bottom - this.Height;
             Topmost = true;
-            this.ContentRendered += MainWindow_ContentRendered;
+            this.ContentRendered += SmartChargeToast2_ContentRendered;
         }
-        private void MainWindow_ContentRendered(object sender, EventArgs e)
+        private void SmartChargeToast2_ContentRendered(object sender, EventArgs e)
         {
             Topmost = false;
         }
@@ -76,7 +76,7 @@ namespace WpfApp2.ALSViewer
             {
                 actionOpen();
             }
-            this.SmartChargeDig_Closed(sender, e);
+            this.SmartChargeToast2_Closed(sender, e);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace WpfApp2.ALSViewer
             {
                 actionClose();
             }
-            this.SmartChargeDig_Closed(sender, e);
+            this.SmartChargeToast2_Closed(sender, e);
         }
 
         /// <summary>

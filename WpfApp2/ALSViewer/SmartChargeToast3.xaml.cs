@@ -21,7 +21,7 @@ namespace WpfApp2.ALSViewer
         public SmartChargeToast3()
         {
             InitializeComponent();
-            this.Closed += SmartChargeDig_Closed;
+            this.Closed += SmartChargeToast3_Closed;
             Init();
             actionOpen = null;
             actionClose = null;
@@ -39,7 +39,7 @@ namespace WpfApp2.ALSViewer
         /// <summary>
         /// Resets the toast3 flag so the toast can be shown again.
         /// </summary>
-        private void SmartChargeDig_Closed(object sender, EventArgs e)
+        private void SmartChargeToast3_Closed(object sender, EventArgs e)
         {
             actionClose = null;
             actionOpen = null;
@@ -55,9 +55,9 @@ namespace WpfApp2.ALSViewer
             this.Left = desktopWorkingArea.Right - this.Width;
             this.Top = desktopWorkingArea.Bottom - this.Height;
             Topmost = true;
-            this.ContentRendered += MainWindow_ContentRendered;
+            this.ContentRendered += SmartChargeToast3_ContentRendered;
         }
-        private void MainWindow_ContentRendered(object sender, EventArgs e)
+        private void SmartChargeToast3_ContentRendered(object sender, EventArgs e)
         {
             Topmost = false;
         }
@@ -74,7 +74,7 @@ namespace WpfApp2.ALSViewer
             {
                 actionOpen();
             }
-            this.SmartChargeDig_Closed(sender, e);
+            this.SmartChargeToast3_Closed(sender, e);
         }
            
         /// <summary>
