@@ -75,22 +75,22 @@ namespace WpfApp2.NetworkAnalyze
         {
             get
             {
-                DateTime oldT = DateTime.Now.AddDays(-1);
+                DateTime yesterday = DateTime.Now.AddDays(-1);
                 // The getter reads the column for yesterday's weekday. DayOfWeek names lowercased
                 // ("sunday" to "saturday") match the column properties, so on a Monday it reads
                 // "sunday".
-                string wwww = oldT.DayOfWeek.ToString().ToLower();//设置字段前一天
-                string val = this.GetPropertyValue<string>(wwww);
+                string weekStr = yesterday.DayOfWeek.ToString().ToLower();//设置字段前一天
+                string val = this.GetPropertyValue<string>(weekStr);
 
                 // A missing column value or JSON that deserializes to null both yield a default
                 // WeekType, so callers never receive null.
                 if (val != null)
                 {
                     //反序列化对象
-                    WeekType ssss = JsonConvert.DeserializeObject<WeekType>(val);
-                    if (ssss != null)
+                    WeekType weekType = JsonConvert.DeserializeObject<WeekType>(val);
+                    if (weekType != null)
                     {
-                        return ssss;
+                        return weekType;
                     }
                     else
                     {
