@@ -111,8 +111,6 @@ namespace WpfApp2.Helper
                     {
                         int spaceStartHour = 0;
                         int spaceStartMin = 0;
-                        int spaceEndtHour = 0;
-                        int spaceEndMin = 0;
                         foreach (NetworkData eachTimeItem in dateItems)
                         {
                             double endTime = eachTimeItem.hour + 0.5 * eachTimeItem.half;
@@ -198,8 +196,6 @@ namespace WpfApp2.Helper
                     {
                         int spaceStartHour = 0;
                         int spaceStartMin = 0;
-                        int spaceEndtHour = 0;
-                        int spaceEndMin = 0;
                         foreach (NetworkData eachTimeItem in dateItems)
                         {
                             double endTime = eachTimeItem.hour + 0.5 * eachTimeItem.half;

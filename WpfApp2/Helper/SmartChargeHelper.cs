@@ -40,8 +40,7 @@ namespace WpfApp2.Helper
 
         public static string GetActiveTime()
         {
-            string ActiveTime = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\activeTime", "activeTime");
-            return ActiveTime;
+            return RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\activeTime", "activeTime");
         }
 
         /// <summary>
@@ -51,19 +50,19 @@ namespace WpfApp2.Helper
         public static void SetActiveTime()
         {
             int num = RegistryHelperEx.GetMachineRegItemVal<int>(Constant.SMARTCHARGE_PATH + @"\" + Constant.USER_MODE, "stepType");
-            string ActiveTime = string.Empty;
+            string activeTime = string.Empty;
 
             if (num == 1)
             {
-                ActiveTime = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\activeTime", "activeTimeOfDay");
+                activeTime = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\activeTime", "activeTimeOfDay");
             }
             else if (num == 2)
             {
-                ActiveTime = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\activeTime", "activeTimeOfWeek");
+                activeTime = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\activeTime", "activeTimeOfWeek");
             }
             // Null is replaced with an empty string because the registry cannot store a null
             // value.
-            RegistryHelperEx.SetMachineSmartChargeItemValEx("activeTime", "activeTime", ActiveTime == null ? String.Empty : ActiveTime, RegistryValueKind.String);
+            RegistryHelperEx.SetMachineSmartChargeItemValEx("activeTime", "activeTime", activeTime == null ? String.Empty : activeTime, RegistryValueKind.String);
         }
 
         public static void SetActiveTimeOfDay(string activeTime)
@@ -76,7 +75,7 @@ namespace WpfApp2.Helper
             RegistryHelperEx.SetMachineSmartChargeItemValEx("activeTime", "activeTimeOfWeek", activeTime, RegistryValueKind.String);
         }
 
-        public static bool IsSmartChargeOpenOpen()
+        public static bool IsSmartChargeOpen()
         {
             int num = RegistryHelperEx.GetMachineRegItemVal<int>(SmartChargeRegPath, "SmartChargeOpen");
             if (num == 1)
@@ -96,7 +95,7 @@ namespace WpfApp2.Helper
         {
             try
             {
-                bool isSmartChargeOpen = IsSmartChargeOpenOpen();
+                bool isSmartChargeOpen = IsSmartChargeOpen();
                 int res = RegistryHelperEx.GetMachineRegItemVal<int>(SmartChargeRegPath, "AutoModeSmartCharge");
                 if (isSmartChargeOpen && res != 0)
                 {
@@ -201,14 +200,14 @@ namespace WpfApp2.Helper
 
                     if (setting != null && setting.manual == false)
                     {
-                        List<int> weekss = JsonConvert.DeserializeObject<List<int>>(weeks);
+                        List<int> weekModes = JsonConvert.DeserializeObject<List<int>>(weeks);
                         for (int i = 0; i < setting.days.Count; i++)
                         {
                             try
                             {
                                 // A day is checked unless its mode is 4 or 0. For example, weeks
                                 // [4,1,1,1,1,1,4] leaves only Sunday and Saturday unchecked.
-                                setting.days[i].check = weekss[i] != 4 && weekss[i] != 0;
+                                setting.days[i].check = weekModes[i] != 4 && weekModes[i] != 0;
                             }
                             catch (Exception)
                             {

@@ -51,8 +51,6 @@ namespace WpfApp2.Helper
                 {
                     if (eventInstance.FormatDescription() == "The wake was initiated by Smart Standby.")
                     {
-                        var des = eventInstance.FormatDescription();
-
                         if (!list.Contains(eventInstance.TimeCreated?.Date.ToString()))
                         {
                             list.Add(eventInstance.TimeCreated?.Date.ToString());

@@ -145,12 +145,11 @@ namespace WpfApp2.Helper
         /// </summary>
         public static void Apply()
         {
-            bool isSmartChargeOpen = SmartChargeHelper.IsSmartChargeOpenOpen();
+            bool isSmartChargeOpen = SmartChargeHelper.IsSmartChargeOpen();
             bool manualSelect = SmartChargeHelper.IsSmartChargeManualSelect();
             if (!isSmartChargeOpen || manualSelect)
                 return;
             String timer = RegistryHelperEx.GetMachineRegItemVal<string>(Constant.SMARTCHARGE_PATH + @"\" + Constant.USER_MODE, Constant.USER_MODE_TIMER);
-            bool showToastFlag = false;
             if (!String.IsNullOrEmpty(timer))
             {
                 UserModeTimer userModeTimer = JsonConvert.DeserializeObject<UserModeTimer>(timer);
@@ -160,7 +159,6 @@ namespace WpfApp2.Helper
                     switch (userModeTimer.dialogType)
                     {
                         case 1:
-                            showToastFlag = true;
                             // The toast is created on the UI thread because Apply may run on a
                             // background thread.
                             Application.Current.Dispatcher.InvokeAsync(async () =>
@@ -175,7 +173,6 @@ namespace WpfApp2.Helper
                             });
                             break;
                         case 2:
-                            showToastFlag = true;
                             Application.Current.Dispatcher.InvokeAsync(async () =>
                             {
                                 new SmartChargeToast2().ShowWindowToast(2, () =>
@@ -188,7 +185,6 @@ namespace WpfApp2.Helper
                             });
                             break;
                         case 3:
-                            showToastFlag = true;
                             Application.Current.Dispatcher.InvokeAsync(async () =>
                             {
                                 new SmartChargeToast2().ShowWindowToast(3, () =>

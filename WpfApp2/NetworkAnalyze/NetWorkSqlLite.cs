@@ -117,14 +117,12 @@ namespace WpfApp2.NetworkAnalyze
 
         public NetworkOfWeek RetriveFromNetWorkOfWeekByNetid(int netId)
         {
-            var recordDate = DateTime.Now;
             NetworkOfWeek data = null;
             try
             {
                 using (var conn = new SQLite.SQLiteConnection(dbPath, false))
                 {
-                    var found = conn.Table<NetworkOfWeek>().Where(v => v.netId == netId).FirstOrDefault();
-                    data = found;
+                    data = conn.Table<NetworkOfWeek>().Where(v => v.netId == netId).FirstOrDefault();
                 }
             }
             catch (Exception e)
@@ -272,7 +270,7 @@ namespace WpfApp2.NetworkAnalyze
 
                 if (SmartChargeHelper.IsSmartChargeCapable())
                 { 
-                    var temporaryUerMode = NetworkHelper.InferTemporaryModeMax(resultsList, IsSleepEstimated);
+                    var temporaryUserMode = NetworkHelper.InferTemporaryModeMax(resultsList, IsSleepEstimated);
                     // The window holds no usable records. The network types were already saved
                     // above, but the inferred mode is not stored.
                     var isFreshDB = allRecords.Count() == 0;
@@ -283,7 +281,7 @@ namespace WpfApp2.NetworkAnalyze
                     }
                     // The mode is stored against the newest record of the current weekday, not
                     // against today's date.
-                    SaveTemporaryModeWeek(temporaryUerMode, sevenDayRecords);
+                    SaveTemporaryModeWeek(temporaryUserMode, sevenDayRecords);
                 }
             }
             catch (Exception e)
@@ -367,10 +365,10 @@ namespace WpfApp2.NetworkAnalyze
 
                 if (SmartChargeHelper.IsSmartChargeCapable())
                 {
-                    var temporaryUerMode = NetworkHelper.InferTemporaryModeMax(resultsList, IsSleepEstimated);
+                    var temporaryUserMode = NetworkHelper.InferTemporaryModeMax(resultsList, IsSleepEstimated);
                     // The day-based analysis covers days up to yesterday, so its mode is stored
                     // under yesterday's date.
-                    SaveTemporaryMode(temporaryUerMode, DateTime.Now.Date.AddDays(-1));
+                    SaveTemporaryMode(temporaryUserMode, DateTime.Now.Date.AddDays(-1));
                 }
             }
             catch (Exception e)
@@ -605,15 +603,15 @@ namespace WpfApp2.NetworkAnalyze
             try
             {
                 LogUtil.Logger.Info("SaveTemporaryMode Start.");
-                var temporaryUerMode = new TemporaryUserMode();
+                var temporaryUserMode = new TemporaryUserMode();
 
                 using (var conn = new SQLiteConnection(dbPath, false))
                 {
-                    temporaryUerMode.inferDate = date.Date;
-                    temporaryUerMode.userMode = userMode;
-                    temporaryUerMode.recodeDate = DateTime.Now;
+                    temporaryUserMode.inferDate = date.Date;
+                    temporaryUserMode.userMode = userMode;
+                    temporaryUserMode.recodeDate = DateTime.Now;
 
-                    conn.Insert(temporaryUerMode);
+                    conn.Insert(temporaryUserMode);
                 }
 
                 LogUtil.Logger.Info(string.Format("SaveTemporaryMode userMode: {0}", userMode));

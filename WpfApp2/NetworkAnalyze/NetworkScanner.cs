@@ -21,9 +21,9 @@ namespace WpfApp2
         public class NetworkScanner
         {
             int _launchDay = 0;
-            private Timer timer = null;
-            private Timer timer1 = null;
-            private Timer timer2 = null;
+            private Timer scanTimer = null;
+            private Timer lanDetectTimer = null;
+            private Timer dataAnalyzeTimer = null;
 
             private string lastSSid = string.Empty;
 
@@ -31,9 +31,9 @@ namespace WpfApp2
 
             public void Init()
             {
-                var net_internal = ObjectManager.GeSmartchargeConfigInstance().network_scan_intevel;
-                var data_internal = ObjectManager.GeSmartchargeConfigInstance().data_analyze_intevel;
-                var wlan_internal = ObjectManager.GeSmartchargeConfigInstance().wifi_scan_intevel;
+                var net_interval = ObjectManager.GeSmartchargeConfigInstance().network_scan_intevel;
+                var data_interval = ObjectManager.GeSmartchargeConfigInstance().data_analyze_intevel;
+                var wlan_interval = ObjectManager.GeSmartchargeConfigInstance().wifi_scan_intevel;
 
                 // The first launch time is written only once. Every later reminder threshold is
                 // measured from this value.
@@ -64,17 +64,17 @@ namespace WpfApp2
 
                 // The configured intervals are in seconds. An interval of 0 or less makes the
                 // Timer constructor throw.
-                timer = new Timer(TimeSpan.FromSeconds(net_internal).TotalMilliseconds);
-                timer.Elapsed += Scan;
-                timer.Start();
+                scanTimer = new Timer(TimeSpan.FromSeconds(net_interval).TotalMilliseconds);
+                scanTimer.Elapsed += Scan;
+                scanTimer.Start();
 
-                timer1 = new Timer(TimeSpan.FromSeconds(wlan_internal).TotalMilliseconds);
-                timer1.Elapsed += LanDetect;
-                timer1.Start();
+                lanDetectTimer = new Timer(TimeSpan.FromSeconds(wlan_interval).TotalMilliseconds);
+                lanDetectTimer.Elapsed += LanDetect;
+                lanDetectTimer.Start();
 
-                timer2 = new Timer(TimeSpan.FromSeconds(data_internal).TotalMilliseconds);
-                timer2.Elapsed += DataAnalyze;
-                timer2.Start();
+                dataAnalyzeTimer = new Timer(TimeSpan.FromSeconds(data_interval).TotalMilliseconds);
+                dataAnalyzeTimer.Elapsed += DataAnalyze;
+                dataAnalyzeTimer.Start();
 
                 // The analysis and the first scan run right away instead of waiting one full
                 // interval. Network detection still waits for its first timer tick.
@@ -151,17 +151,17 @@ namespace WpfApp2
                         LogUtil.Logger.Info("NetworkScanner.Scan Can not Get NetId");
                         return;
                     }
-                    Network nt = ObjectManager.GetNetWorkSqlLiteInstance().RetriveFromNetWork(net_ssid);
+                    Network network = ObjectManager.GetNetWorkSqlLiteInstance().RetriveFromNetWork(net_ssid);
 
                     // Any power line status other than Offline, including Unknown, is recorded as
                     // AC (1).
-                    int PS = System.Windows.Forms.SystemInformation.PowerStatus.PowerLineStatus == System.Windows.Forms.PowerLineStatus.Offline ? 0 : 1;
+                    int acState = System.Windows.Forms.SystemInformation.PowerStatus.PowerLineStatus == System.Windows.Forms.PowerLineStatus.Offline ? 0 : 1;
                     DateTime dt = DateTime.Now;
                     NetworkData networkData = new NetworkData()
                     {
-                        netId = nt.id,
+                        netId = network.id,
                         recordDate = dt,
-                        ac = PS,
+                        ac = acState,
                         week = (int)dt.DayOfWeek,
                         hour = dt.Hour,
                         half = dt.Minute < 30 ? 0 : 1,
@@ -186,23 +186,23 @@ namespace WpfApp2
                     if (!string.IsNullOrEmpty(net_ssid))
                     {
                         var type = RegistryHelperEx.GetMachineRegItemVal<int>(Constant.SMARTCHARGE_PATH + "\\" + Constant.USER_MODE, "stepType");
-                        var nt = ObjectManager.GetNetWorkSqlLiteInstance().RetriveFromNetWork(net_ssid);
+                        var network = ObjectManager.GetNetWorkSqlLiteInstance().RetriveFromNetWork(net_ssid);
                         // The stepType value decides what is published. 1 publishes the full
                         // network record, 2 publishes the weekly classification, and 0 publishes
                         // an empty JSON object. Any other value leaves the previous entry in
                         // place.
                         if (type == 1)
                         {
-                            RegistryHelperEx.SetMachineSmartChargeItemValEx("network", "network", JsonConvert.SerializeObject(nt), RegistryValueKind.String);
+                            RegistryHelperEx.SetMachineSmartChargeItemValEx("network", "network", JsonConvert.SerializeObject(network), RegistryValueKind.String);
                         }
                         else if (type == 2)
                         {
-                            var netOfWeek = ObjectManager.GetNetWorkSqlLiteInstance().RetriveFromNetWorkOfWeekByNetid(nt.id);
+                            var netOfWeek = ObjectManager.GetNetWorkSqlLiteInstance().RetriveFromNetWorkOfWeekByNetid(network.id);
                             if (netOfWeek != null)
                             {
                                 var data = new
                                 {
-                                    ssid = nt.ssid,
+                                    ssid = network.ssid,
                                     idType = netOfWeek._weekTypes.idType,
                                     dayType = netOfWeek._weekTypes.dayType
                                 };
@@ -212,14 +212,12 @@ namespace WpfApp2
                             {
                                 // When this network has no weekly data, "{}" is written so that a
                                 // stale entry from another network is not left behind.
-                                var data1 = new { };
-                                RegistryHelperEx.SetMachineSmartChargeItemValEx("network", "network", JsonConvert.SerializeObject(data1), RegistryValueKind.String);
+                                RegistryHelperEx.SetMachineSmartChargeItemValEx("network", "network", JsonConvert.SerializeObject(new { }), RegistryValueKind.String);
                             }
                         }
                         else if (type == 0)
                         {
-                            var data2 = new { };
-                            RegistryHelperEx.SetMachineSmartChargeItemValEx("network", "network", JsonConvert.SerializeObject(data2), RegistryValueKind.String);
+                            RegistryHelperEx.SetMachineSmartChargeItemValEx("network", "network", JsonConvert.SerializeObject(new { }), RegistryValueKind.String);
                         }
                         lastSSid = net_ssid;
                     }
@@ -294,11 +292,11 @@ namespace WpfApp2
                 }
             }
 
-            private void DetectSmartChargeSwitchState(int _launchDay)
+            private void DetectSmartChargeSwitchState(int launchDay)
             {
 
-                bool isSmartChargeOpenOpen = SmartChargeHelper.IsSmartChargeOpenOpen();
-                if (isSmartChargeOpenOpen)
+                bool isSmartChargeOpen = SmartChargeHelper.IsSmartChargeOpen();
+                if (isSmartChargeOpen)
                 {
                     RegistryHelperEx.SetMachineSmartChargeItemVal(Constant.OPENED_NAME, 1, RegistryValueKind.DWord);
                 }
@@ -317,30 +315,30 @@ namespace WpfApp2
                             // The first reminder becomes due on day 21 after the first launch and
                             // the second on day 42. After a reminder has been shown the state
                             // moves up by one, so each threshold fires only once.
-                            if (_launchDay >= 21)
+                            if (launchDay >= 21)
                             {
-                                Application.Current.Dispatcher.InvokeAsync((Func<Task>)(async () =>
+                                Application.Current.Dispatcher.InvokeAsync(async () =>
                                 {
                                     new SmartChargeToast().ShowWindowToast(() =>
                                     {
                                         RegistryHelperEx.SetMachineSmartChargeItemVal(Constant.NOTIFICATION_SATE, 1, RegistryValueKind.DWord);
                                     }
                                     );
-                                }));
+                                });
                             }
                         }
                         else if (state == 1)
                         {
-                            if (_launchDay >= 42)
+                            if (launchDay >= 42)
                             {
-                                Application.Current.Dispatcher.InvokeAsync((Func<Task>)(async () =>
+                                Application.Current.Dispatcher.InvokeAsync(async () =>
                                 {
                                     new SmartChargeToast().ShowWindowToast(() =>
                                     {
                                         RegistryHelperEx.SetMachineSmartChargeItemVal(Constant.NOTIFICATION_SATE, 2, RegistryValueKind.DWord);
                                     }
                                     );
-                                }));
+                                });
 
                             }
 
@@ -351,9 +349,9 @@ namespace WpfApp2
                             // previous one, counted from day 42. Example: state 2 gives
                             // (2-1)*90+42 = 132 days, state 3 gives 222 days, and so on.
                             var gap = (state - 1) * 90 + 42;
-                            if (_launchDay >= gap)
+                            if (launchDay >= gap)
                             {
-                                Application.Current.Dispatcher.InvokeAsync((Func<Task>)(async () =>
+                                Application.Current.Dispatcher.InvokeAsync(async () =>
                                 {
                                     new SmartChargeToast().ShowWindowToast(() =>
                                     {
@@ -363,7 +361,7 @@ namespace WpfApp2
                                         RegistryHelperEx.SetMachineSmartChargeItemVal(Constant.NOTIFICATION_SATE, state + 1, RegistryValueKind.DWord);
                                     }
                                     );
-                                }));
+                                });
 
                             }
                         }
