@@ -880,7 +880,7 @@ namespace WpfApp2.Helper
                         // attenutionCountWeek must hold at least 7 entries in the same
                         // Sunday-first order. A low weight turns any day that has a value into
                         // AllClimping, while zero-valued days are left unchanged.
-                        if(attenutionCountWeek[i] < mode_threshold && mode[i] != 0)
+                        if(attenutionCountWeek[i] < mode_threshold && mode[i] != UserMode.Unkown)
                         {
                             mode[i] = UserMode.AllClimping;
                         }
@@ -895,7 +895,7 @@ namespace WpfApp2.Helper
                     {
                         for (int i = 0; i < mode.Length; i++)
                         {
-                            if (mode[i] != UserMode.AllClimping && mode[i] != 0)
+                            if (mode[i] != UserMode.AllClimping && mode[i] != UserMode.Unkown)
                             {
                                 mode[i] = UserMode.AllFullCharge;
                             }
@@ -905,7 +905,7 @@ namespace WpfApp2.Helper
                     {
                         for (int i = 0; i < mode.Length; i++)
                         {
-                            if (mode[i] != UserMode.AllClimping && mode[i] != 0)
+                            if (mode[i] != UserMode.AllClimping && mode[i] != UserMode.Unkown)
                             {
                                 mode[i] = UserMode.MoreFullCharge;
                             }
