@@ -192,7 +192,7 @@ namespace WpfApp2.NetworkAnalyze
             {
                 LogUtil.Logger.Info("====== RetriveNetDataAndAnalyzeWeekMax Start! ======");
                 List<NetworkData> allRecords = null;
-                List<NetworkData> sevenDayRecords = null;
+                List<NetworkData> weekdayRecords = null;
                 List<Network> allNetDatas = null;
                 var resultsList = new List<NetworkResultMax>();
 
@@ -214,14 +214,14 @@ namespace WpfApp2.NetworkAnalyze
                 // This overwrites the static field that SaveNetworkWeekMax reads. That makes this
                 // step a precondition for saving the week results that follow.
                 NetWorkSqlLite.currentWeek = currentWeek;
-                sevenDayRecords = allRecords?.Where(v => v.week == currentWeek).ToList();
+                weekdayRecords = allRecords?.Where(v => v.week == currentWeek).ToList();
 
                 // With no known networks at all there is nothing to classify. The exception skips
                 // straight to the catch and logs there.
                 if (allNetDatas.Count() == 0)
                     throw new Exception("Network Data Count Is 0, Can not Continue.");
 
-                LogUtil.Logger.Info(string.Format("90 day records {0}, firstDate: {1}", sevenDayRecords?.Count(), sevenDayRecords?.FirstOrDefault()?.recordDate));
+                LogUtil.Logger.Info(string.Format("90 day records {0}, firstDate: {1}", weekdayRecords?.Count(), weekdayRecords?.FirstOrDefault()?.recordDate));
                 //掴データをネットワーク日付に並んだデータに選別
                 var usefulRecords = allRecords?
                       .OrderBy(v => v.recordDate)
@@ -261,8 +261,8 @@ namespace WpfApp2.NetworkAnalyze
                 NetworkHelper.DivideBaseAndOutdoorMax(resultsList);
                 double work_starttime = -1;
                 double work_endtime = -1;
-                var IsSleepEstimated = false;
-                (work_starttime, work_endtime, IsSleepEstimated) =
+                var isMove = false;
+                (work_starttime, work_endtime, isMove) =
                     NetworkHelper.FindWorkAndMoveDataMax(resultsList);
                 // The week results are stored before SetWorkAndHomeTimeWeek runs on the same list.
                 SaveNetworkWeekMax(resultsList);
@@ -270,7 +270,7 @@ namespace WpfApp2.NetworkAnalyze
 
                 if (SmartChargeHelper.IsSmartChargeCapable())
                 { 
-                    var temporaryUserMode = NetworkHelper.InferTemporaryModeMax(resultsList, IsSleepEstimated);
+                    var temporaryUserMode = NetworkHelper.InferTemporaryModeMax(resultsList, isMove);
                     // The window holds no usable records. The network types were already saved
                     // above, but the inferred mode is not stored.
                     var isFreshDB = allRecords.Count() == 0;
@@ -281,7 +281,7 @@ namespace WpfApp2.NetworkAnalyze
                     }
                     // The mode is stored against the newest record of the current weekday, not
                     // against today's date.
-                    SaveTemporaryModeWeek(temporaryUserMode, sevenDayRecords);
+                    SaveTemporaryModeWeek(temporaryUserMode, weekdayRecords);
                 }
             }
             catch (Exception e)
@@ -357,15 +357,15 @@ namespace WpfApp2.NetworkAnalyze
                 NetworkHelper.DivideBaseAndOutdoorMax(resultsList);
                 double work_starttime = -1;
                 double work_endtime = -1;
-                var IsSleepEstimated = false;
-                (work_starttime, work_endtime, IsSleepEstimated) =
+                var isMove = false;
+                (work_starttime, work_endtime, isMove) =
                     NetworkHelper.FindWorkAndMoveDataMax(resultsList);
                 SaveNetworkMax(resultsList);
                 NetworkHelper.SetWorkAndHomeTime(work_starttime, work_endtime, resultsList);
 
                 if (SmartChargeHelper.IsSmartChargeCapable())
                 {
-                    var temporaryUserMode = NetworkHelper.InferTemporaryModeMax(resultsList, IsSleepEstimated);
+                    var temporaryUserMode = NetworkHelper.InferTemporaryModeMax(resultsList, isMove);
                     // The day-based analysis covers days up to yesterday, so its mode is stored
                     // under yesterday's date.
                     SaveTemporaryMode(temporaryUserMode, DateTime.Now.Date.AddDays(-1));
@@ -702,9 +702,9 @@ namespace WpfApp2.NetworkAnalyze
                 var meetingLimit = ObjectManager.GeSmartchargeConfigInstance().meeting_limit;
                 using (var conn = new SQLite.SQLiteConnection(dbPath, false))
                 {
-                    var currentData = DateTime.Now.AddDays(-ObjectManager.GeSmartchargeConfigInstance().c_expired_db_delete);
+                    var currentDate = DateTime.Now.AddDays(-ObjectManager.GeSmartchargeConfigInstance().c_expired_db_delete);
                     // Unlike the analyses, this window includes today.
-                    recordsList = conn.Table<NetworkData>().ToList().Where(v => v.recordDate.Date >= currentData.Date && v.recordDate.Date <= DateTime.Now.Date).ToList();
+                    recordsList = conn.Table<NetworkData>().ToList().Where(v => v.recordDate.Date >= currentDate.Date && v.recordDate.Date <= DateTime.Now.Date).ToList();
                 }
                 double rate = 0;
                 var meetingCount = recordsList.Where(v => v.meeting == 1).Count();
